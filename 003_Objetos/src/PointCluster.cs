@@ -1,0 +1,1212 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.Text;
+
+/// <summary>
+/// The first call returns the resource string for the current culture; later calls return the value
+/// passed in unchanged.
+/// </summary>
+public sealed class LocalizedCategoryAttribute : CategoryAttribute
+{
+    private bool _init = true;
+
+    public LocalizedCategoryAttribute(string category) : base(category)
+    {
+    }
+
+    protected override string GetLocalizedString(string value)
+    {
+        if (_init)
+        {
+            _init = false;
+            // The result can be null when the key is missing from the resources.
+            string s = Strings.GetResourceManager().GetString(value, System.Threading.Thread.CurrentThread.CurrentCulture);
+
+            return s;
+        }
+        else
+        {
+            return value;
+        }
+    }
+
+}
+
+/// <summary>
+/// Collects delta samples that share one anchor position and estimates a square area from the
+/// spread of those samples.
+/// </summary>
+public sealed class PointCluster
+{
+
+    private double drama;
+    private double dmin;
+    private double dmax;
+    private int numPuntos;
+    private int xAncla;
+    private int yAncla;
+    private List<Vector3D> arrTotal = new List<Vector3D>();
+
+    public PointCluster()
+    {
+        dmax = 0;
+        drama = 0;
+        // Starts at infinity so the first sample always sets the minimum.
+        dmin = double.PositiveInfinity;
+        numPuntos = 0;
+        xAncla = 0;
+        yAncla = 0;
+    }
+
+    public PointCluster(PlayerRecord muestra)
+        : this()
+    {
+        TryAddSample(muestra);
+    }
+
+    /// <summary>
+    /// Returns RectangleF.Empty unless at least three samples exist and more than two survive the
+    /// outlier filter.
+    /// </summary>
+    public RectangleF ComputeBounds(int trip)
+    {
+        RectangleF area = RectangleF.Empty;
+        if (PointCount() >= 3)
+        {
+            List<Vector3D> auxarrTotal = new List<Vector3D>();
+            List<double> promedios = new List<double>();
+            for (var j = 0; j < arrTotal.Count; j++)
+            {
+                double maxDist = 0;
+                // Z of each entry accumulates the sum of distances from sample j to every other
+                // sample.
+                auxarrTotal.Add(new Vector3D(j, 0, 0));
+                for (var i = 0; i < arrTotal.Count; i++)
+                {
+                    if (j != i)
+                    {
+                        double dist = (arrTotal[j] - arrTotal[i]).Length();
+                        if (dist > maxDist)
+                        {
+                            maxDist = dist;
+                        }
+                        auxarrTotal[j].Z(auxarrTotal[j].Z() + dist);
+                    }
+                }
+
+                // Drops the largest distance and averages the rest over Count-2 values; with 4
+                // samples at distances 1, 2, 5 the score is (8-5)/2 = 1.5.
+                auxarrTotal[j].Z((auxarrTotal[j].Z() - maxDist) / (arrTotal.Count - 2));
+                promedios.Add(auxarrTotal[j].Z());
+            }
+
+            //añado los centrales a la lista
+            List<Vector3D> arrTotal2 = new List<Vector3D>();
+            promedios.Sort();
+            // The cut-off is the highest score scaled by lowest/median plus
+            // (1+lowest/highest)^trip; a median score of zero divides by zero.
+            double auxprom = promedios[promedios.Count - 1] * (promedios[0] / promedios[promedios.Count / 2]) + Math.Pow(1 + promedios[0] / promedios[promedios.Count - 1], trip);
+            for (var j = 0; j < arrTotal.Count; j++)
+            {
+                // trip 0 skips the filter and keeps every sample.
+                if (trip == 0 || auxarrTotal[j].Z() <= auxprom)
+                {
+                    arrTotal2.Add(arrTotal[j]);
+                }
+            }
+
+            if (arrTotal2.Count > 2)
+            {
+                List<Vector3D> diagonales = new List<Vector3D>();
+                //Busco la maxima diagonal
+                for (var j = 0; j < arrTotal2.Count - 1; j++)
+                {
+                    for (var i = j + 1; i < arrTotal2.Count; i++)
+                    {
+                        diagonales.Add(new Vector3D(j, i, (arrTotal2[j] - arrTotal2[i]).Length()));
+                    }
+                }
+
+                // After sorting by length the last entry holds the farthest pair of kept samples.
+                diagonales.Sort(new DistanceComparer());
+                Vector3D ultimoP = diagonales[diagonales.Count - 1];
+                Vector3D p1 = arrTotal2[(int)ultimoP.X()];
+                Vector3D p2 = arrTotal2[(int)ultimoP.Y()];
+                // The longest distance is used directly as the side of the square.
+                double sqrArea = Math.Round((p2 - p1).Length(), 2);
+
+                Vector3D p = 0.5 * (p2 - p1);
+                p = p1 + p;
+                // Shifts from the midpoint of the pair by half a side, so the square is centred on
+                // that midpoint; points (0,0) and (4,0) give side 4 and origin (0,-2).
+                p = p - new Vector3D(sqrArea / 2, sqrArea / 2, 0);
+                area = new RectangleF((float)p.X(), (float)p.Y(), (float)sqrArea, (float)sqrArea);
+            }
+        }
+
+        return area;
+    }
+
+    public double MaxDistance()
+    {
+        return dmax;
+    }
+    private void setDMax(double value)
+    {
+        dmax = value;
+    }
+
+    public double MinDistance()
+    {
+        return dmin;
+    }
+    private void setDMin(double value)
+    {
+        dmin = value;
+    }
+
+    public double TotalDistance()
+    {
+        return drama;
+    }
+    private void setDRama(double value)
+    {
+        drama = value;
+    }
+
+    public int PointCount()
+    {
+        return numPuntos;
+    }
+    private void setNumPuntos(int value)
+    {
+        numPuntos = value;
+    }
+
+    public int AnchorX()
+    {
+        return xAncla;
+    }
+    private void setXAncla(int value)
+    {
+        xAncla = value;
+    }
+
+    public int AnchorY()
+    {
+        return yAncla;
+    }
+    private void setYAncla(int value)
+    {
+        yAncla = value;
+    }
+
+    public bool TryAddSample(PlayerRecord ed)
+    {
+        // A zero anchor counts as unset, so the first sample fixes it; AnchorY is set only
+        // together with AnchorX.
+        if (AnchorX() == 0)
+        {
+            setXAncla(ed.PositionX());
+            if (AnchorY() == 0)
+            {
+                setYAncla(ed.PositionY());
+            }
+        }
+
+        //Establece sólo con los mismos pares
+        if (ed.PositionX() == AnchorX()
+            && ed.PositionY() == AnchorY())
+        {
+            // Samples at another position are rejected and leave all statistics untouched.
+            double dist = Math.Sqrt((double)(ed.DeltaY() * ed.DeltaY()) + (double)(ed.DeltaX() * ed.DeltaX()));
+            if (dist > MaxDistance())
+            {
+                setDMax(dist);
+            }
+
+            if (dist < MinDistance())
+            {
+                setDMin(dist);
+            }
+
+            setDRama(TotalDistance() + dist);
+            setNumPuntos(PointCount() + 1);
+
+            // The point is stored as (DeltaY, DeltaX), with Y in the X slot and X in the Y slot.
+            arrTotal.Add(new Vector3D(ed.DeltaY(), ed.DeltaX(), 0));
+            return true;
+        }
+
+        return false;
+    }
+
+    private sealed class DistanceComparer : IComparer<Vector3D>
+    {
+        public int Compare(Vector3D a, Vector3D b)
+        {
+            // Orders by Z only, which holds the distance in the pair entries.
+            if (a.Z() < b.Z())
+            {
+                return -1;
+            }
+            if (a.Z() > b.Z())
+            {
+                return 1;
+            }
+            return 0;
+        }
+    }
+
+}
+
+public sealed class OrderedTextAttribute : Attribute
+{
+    private int categoria;
+    private string nombre = string.Empty;
+
+    public OrderedTextAttribute(int ind, string cat)
+    {
+        categoria = ind;
+        nombre = cat;
+    }
+
+    public int Order()
+    {
+        return categoria;
+    }
+
+    public string Text()
+    {
+        return nombre;
+    }
+}
+
+/// <summary>
+/// Looks up the description once through the resource manager for the current culture, then keeps
+/// it; a missing key yields null.
+/// </summary>
+public sealed class LocalizedDescriptionAttribute : DescriptionAttribute
+{
+    private bool _init = true;
+
+    public LocalizedDescriptionAttribute(string description) : base(description)
+    {
+    }
+
+    public override string Description
+    {
+        get
+        {
+            if (_init)
+            {
+                DescriptionValue = Strings.GetResourceManager().GetString(base.Description, System.Threading.Thread.CurrentThread.CurrentCulture);
+                _init = false;
+            }
+            return DescriptionValue;
+        }
+    }
+
+}
+
+/// <summary>
+/// One row of the Mapeo table; the accessor names do not match the column names, so the reader
+/// constructor and Save give the mapping.
+/// </summary>
+public sealed class PlayerRecord
+{
+    private int id;
+    private int capa;
+    private int anillo;
+    private int anilloAbs;
+    private int rayo;
+    private int rayoAbs;
+    private int numValido;
+    private int numDeleted;
+    private int numMaloSig;
+    private int numMaloTim;
+    private int numMaloAmb;
+    private float signEstudiada;
+    private int nCapaEstudiada;
+    private int nAnilloEstudiada;
+    private float timEstudiada;
+    private int nPuntoEstudiado;
+    private int nRayoEstudiado;
+    private int nValidosEstudiado;
+    private float distXEstudiada;
+    private int uxEstudiada;
+    private float distYEstudiada;
+    private int uyEstudiada;
+
+    public PlayerRecord()
+    {
+    }
+
+    public PlayerRecord(System.Data.Common.DbDataReader reader)
+    {
+
+        Id(Convert.ToInt32(reader["codId"]));
+        Group(Convert.ToInt32(reader["codCapa"]));
+        Rank(Convert.ToInt32(reader["codAnillo"]));
+        Health(Convert.ToInt32(reader["codAnilloAbs"]));
+        Armor(Convert.ToInt32(reader["codRayo"]));
+        Power(Convert.ToInt32(reader["codRayoAbs"]));
+        Agility(Convert.ToInt32(reader["numValido"]));
+        Stamina(Convert.ToInt32(reader["numDeleted"]));
+        Wisdom(Convert.ToInt32(reader["numMaloSig"]));
+        Luck(Convert.ToInt32(reader["numMaloTim"]));
+        PositionX(Convert.ToInt32(reader["numMaloAmb"]));
+        DeltaX(Convert.ToSingle(reader["signEstudiada"]));
+        PositionY(Convert.ToInt32(reader["nCapaEstudiada"]));
+        Tick(Convert.ToInt32(reader["nAnilloEstudiada"]));
+        DeltaY(Convert.ToSingle(reader["timEstudiada"]));
+        Energy(Convert.ToInt32(reader["nPuntoEstudiado"]));
+        Mana(Convert.ToInt32(reader["nRayoEstudiado"]));
+        Gold(Convert.ToInt32(reader["nValidosEstudiado"]));
+        Ratio(Convert.ToSingle(reader["distXEstudiada"]));
+        Kills(Convert.ToInt32(reader["uxEstudiada"]));
+        Deaths(Convert.ToInt32(reader["uyEstudiada"]));
+        Scale(Convert.ToSingle(reader["distYEstudiada"]));
+    }
+
+    /// <summary>
+    /// Values are written as literals; float text has commas replaced by dots so a culture using a
+    /// comma decimal separator still gives valid numbers. The id is left out of the insert.
+    /// </summary>
+    public void Save(System.Data.Common.DbConnection conBDD, System.Data.Common.DbTransaction transaccion)
+    {
+        System.Data.Common.DbCommand cmd = conBDD.CreateCommand();
+        cmd.Transaction = transaccion;
+        cmd.CommandText = "Insert Into Mapeo ("
+        + "codCapa,"
+        + "codAnillo,"
+        + "codAnilloAbs,"
+        + "codRayo,"
+        + "codRayoAbs,"
+        + "numValido,"
+        + "numDeleted,"
+        + "numMaloSig,"
+        + "numMaloTim,"
+        + "numMaloAmb,"
+        + "signEstudiada,"
+        + "nCapaEstudiada,"
+        + "nAnilloEstudiada,"
+        + "timEstudiada,"
+        + "nPuntoEstudiado,"
+        + "nRayoEstudiado,"
+        + "nValidosEstudiado,"
+        + "distXEstudiada,"
+        + "uxEstudiada,"
+        + "uyEstudiada,"
+        + "distYEstudiada"
+        + ") Values ("
+        + Convert.ToString(Group()) + ","
+        + Convert.ToString(Rank()) + ","
+        + Convert.ToString(Health()) + ","
+        + Convert.ToString(Armor()) + ","
+        + Convert.ToString(Power()) + ","
+        + Convert.ToString(Agility()) + ","
+        + Convert.ToString(Stamina()) + ","
+        + Convert.ToString(Wisdom()) + ","
+        + Convert.ToString(Luck()) + ","
+        + Convert.ToString(PositionX()) + ","
+        + Convert.ToString(DeltaX().ToString().Replace(',', '.')) + ","
+        + Convert.ToString(PositionY()) + ","
+        + Convert.ToString(Tick()) + ","
+        + Convert.ToString(DeltaY().ToString().Replace(',', '.')) + ","
+        + Convert.ToString(Energy()) + ","
+        + Convert.ToString(Mana()) + ","
+        + Convert.ToString(Gold()) + ","
+        + Convert.ToString(Ratio().ToString().Replace(',', '.')) + ","
+        + Convert.ToString(Kills()) + ","
+        + Convert.ToString(Deaths()) + ","
+        + Convert.ToString(Scale().ToString().Replace(',', '.')) + ")";
+        cmd.ExecuteNonQuery();
+    }
+
+    public int Id()
+    {
+        return id;
+    }
+    public void Id(int value)
+    {
+        id = value;
+    }
+
+    public int Group()
+    {
+        return capa;
+    }
+    public void Group(int value)
+    {
+        capa = value;
+    }
+
+    public int Rank()
+    {
+        return anillo;
+    }
+    public void Rank(int value)
+    {
+        anillo = value;
+    }
+
+    public int Health()
+    {
+        return anilloAbs;
+    }
+    public void Health(int value)
+    {
+        anilloAbs = value;
+    }
+
+    public int Armor()
+    {
+        return rayo;
+    }
+    public void Armor(int value)
+    {
+        rayo = value;
+    }
+
+    public int Power()
+    {
+        return rayoAbs;
+    }
+    public void Power(int value)
+    {
+        rayoAbs = value;
+    }
+
+    public int Agility()
+    {
+        return numValido;
+    }
+    public void Agility(int value)
+    {
+        numValido = value;
+    }
+
+    public int Stamina()
+    {
+        return numDeleted;
+    }
+    public void Stamina(int value)
+    {
+        numDeleted = value;
+    }
+
+    public int Wisdom()
+    {
+        return numMaloSig;
+    }
+    public void Wisdom(int value)
+    {
+        numMaloSig = value;
+    }
+
+    public int Luck()
+    {
+        return numMaloTim;
+    }
+    public void Luck(int value)
+    {
+        numMaloTim = value;
+    }
+
+    public int PositionX()
+    {
+        return numMaloAmb;
+    }
+    public void PositionX(int value)
+    {
+        numMaloAmb = value;
+    }
+
+    public float DeltaX()
+    {
+        return signEstudiada;
+    }
+    public void DeltaX(float value)
+    {
+        signEstudiada = value;
+    }
+
+    public int PositionY()
+    {
+        return nCapaEstudiada;
+    }
+    public void PositionY(int value)
+    {
+        nCapaEstudiada = value;
+    }
+
+    public int Tick()
+    {
+        return nAnilloEstudiada;
+    }
+    public void Tick(int value)
+    {
+        nAnilloEstudiada = value;
+    }
+
+    public float DeltaY()
+    {
+        return timEstudiada;
+    }
+    public void DeltaY(float value)
+    {
+        timEstudiada = value;
+    }
+
+    public int Energy()
+    {
+        return nPuntoEstudiado;
+    }
+    public void Energy(int value)
+    {
+        nPuntoEstudiado = value;
+    }
+
+    public int Mana()
+    {
+        return nRayoEstudiado;
+    }
+    public void Mana(int value)
+    {
+        nRayoEstudiado = value;
+    }
+
+    public int Gold()
+    {
+        return nValidosEstudiado;
+    }
+    public void Gold(int value)
+    {
+        nValidosEstudiado = value;
+    }
+
+    public float Ratio()
+    {
+        return distXEstudiada;
+    }
+    public void Ratio(float value)
+    {
+        distXEstudiada = value;
+    }
+
+    public int Kills()
+    {
+        return uxEstudiada;
+    }
+    public void Kills(int value)
+    {
+        uxEstudiada = value;
+    }
+
+    public int Deaths()
+    {
+        return uyEstudiada;
+    }
+    public void Deaths(int value)
+    {
+        uyEstudiada = value;
+    }
+
+    public float Scale()
+    {
+        return distYEstudiada;
+    }
+    public void Scale(float value)
+    {
+        distYEstudiada = value;
+    }
+
+}
+
+/// <summary>
+/// Same one-time resource lookup as the description attribute.
+/// </summary>
+public sealed class LocalizedDisplayNameAttribute : DisplayNameAttribute
+{
+    private bool _init = true;
+
+    public LocalizedDisplayNameAttribute(string displayname) : base(displayname)
+    {
+    }
+
+    public override string DisplayName
+    {
+        get
+        {
+            if (_init)
+            {
+                DisplayNameValue = Strings.GetResourceManager().GetString(base.DisplayName, System.Threading.Thread.CurrentThread.CurrentCulture);
+                _init = false;
+            }
+            return DisplayNameValue;
+        }
+    }
+
+}
+
+public sealed class MatchRecord
+{
+    private int total;
+    private int wins;
+    private int losses;
+    private int draws;
+    private int streak;
+    private int bonus;
+    private int penalty;
+
+    public MatchRecord()
+    {
+    }
+
+    public MatchRecord(System.Data.Common.DbDataReader reader)
+    {
+
+        Total(Convert.ToInt32(reader["nPuntoEstudiado"]));
+        Wins(Convert.ToInt32(reader["posx"]));
+        Losses(Convert.ToInt32(reader["posy"]));
+        Draws(Convert.ToInt32(reader["posz"]));
+        Streak(Convert.ToInt32(reader["fItCapa"]));
+        Bonus(Convert.ToInt32(reader["fItIde"]));
+        Penalty(Convert.ToInt32(reader["fItAux"]));
+    }
+
+    public void Save(System.Data.Common.DbConnection conBDD, System.Data.Common.DbTransaction transaccion)
+    {
+        System.Data.Common.DbCommand cmd = conBDD.CreateCommand();
+        cmd.Transaction = transaccion;
+        cmd.CommandText = "Insert Into Mapeo_Valido ("
+        + "X,"
+        + "Y,"
+        + "Z,"
+        + "PosFisica,"
+        + "IdComb,"
+        + "Aux"
+        + ") Values ("
+        + Convert.ToString(Wins()) + ","
+        + Convert.ToString(Losses()) + ","
+        + Convert.ToString(Draws()) + ","
+        + Convert.ToString(Streak()) + ","
+        + Convert.ToString(Bonus()) + ","
+        + Convert.ToString(Penalty()) + ")";
+        cmd.ExecuteNonQuery();
+        // After inserting, Total is set to the ID found for the same X, Y and Z.
+        Total(CountMatching(Wins(), Losses(), Draws(), conBDD, transaccion));
+    }
+
+    /// <summary>
+    /// Returns the ID of the first row matching the coordinates, or 0 when there is none or the
+    /// query fails.
+    /// </summary>
+    public static int CountMatching(int x, int y, int capa, System.Data.Common.DbConnection conBDD, System.Data.Common.DbTransaction transaccion)
+    {
+        System.Data.Common.DbCommand cmd = conBDD.CreateCommand();
+        cmd.Transaction = transaccion;
+        cmd.CommandText = "Select ID from Mapeo_Valido where "
+        + "X = " + x + " and "
+        + "Y = " + y + " and "
+        + "Z = " + capa;
+        int ret;
+        try
+        {
+            ret = Convert.ToInt32(cmd.ExecuteScalar());
+        }
+        catch
+        {
+            ret = 0;
+        }
+
+        return ret;
+    }
+
+    public int Total()
+    {
+        return total;
+    }
+    public void Total(int value)
+    {
+        total = value;
+    }
+
+    public int Wins()
+    {
+        return wins;
+    }
+    public void Wins(int value)
+    {
+        wins = value;
+    }
+
+    public int Losses()
+    {
+        return losses;
+    }
+    public void Losses(int value)
+    {
+        losses = value;
+    }
+
+    public int Draws()
+    {
+        return draws;
+    }
+    public void Draws(int value)
+    {
+        draws = value;
+    }
+
+    public int Streak()
+    {
+        return streak;
+    }
+    public void Streak(int value)
+    {
+        streak = value;
+    }
+
+    public int Bonus()
+    {
+        return bonus;
+    }
+    public void Bonus(int value)
+    {
+        bonus = value;
+    }
+
+    public int Penalty()
+    {
+        return penalty;
+    }
+    public void Penalty(int value)
+    {
+        penalty = value;
+    }
+
+}
+
+public sealed class AngleResult
+{
+    private double seno;
+    private double coseno;
+
+    public AngleResult()
+    {
+    }
+
+    public AngleResult(double seno, double coseno)
+    {
+        this.seno = seno;
+        this.coseno = coseno;
+    }
+
+    public double Sine()
+    {
+        return seno;
+    }
+    public void Sine(double value)
+    {
+        seno = value;
+    }
+
+    public double Cosine()
+    {
+        return coseno;
+    }
+    public void Cosine(double value)
+    {
+        coseno = value;
+    }
+
+}
+
+public sealed class Vector3D
+{
+    private double x;
+    private double y;
+    private double z;
+
+    public Vector3D()
+    {
+    }
+
+    public Vector3D(double x, double y, double z)
+    {
+        this.x = x;
+        this.y = y;
+        this.z = z;
+    }
+
+    public Vector3D(Vector3D p)
+    {
+        this.x = p.X();
+        this.y = p.Y();
+        this.z = p.Z();
+    }
+
+    public double X()
+    {
+        return x;
+    }
+    public void X(double value)
+    {
+        x = value;
+    }
+
+    public double Y()
+    {
+        return y;
+    }
+    public void Y(double value)
+    {
+        y = value;
+    }
+
+    public double Z()
+    {
+        return z;
+    }
+    public void Z(double value)
+    {
+        z = value;
+    }
+
+    public double Length()
+    {
+        // Each square and the result are rounded to 10 decimals, so tiny floating errors do not
+        // change equality tests.
+        return Math.Round(Math.Sqrt(Math.Round(x * x, 10) + Math.Round(y * y, 10) + Math.Round(z * z, 10)), 10);
+    }
+
+    public double LengthSquared()
+    {
+        return Math.Round(x * x, 10) + Math.Round(y * y, 10) + Math.Round(z * z, 10);
+    }
+
+    public static Vector3D operator -(Vector3D vector)
+    {
+        return new Vector3D(-vector.X(), -vector.Y(), -vector.Z());
+    }
+
+    public static Vector3D operator -(Vector3D v1, Vector3D v2)
+    {
+        return new Vector3D(v1.X() - v2.X(), v1.Y() - v2.Y(), v1.Z() - v2.Z());
+    }
+
+    public static Vector3D operator +(Vector3D v1, Vector3D v2)
+    {
+        return new Vector3D(v1.X() + v2.X(), v1.Y() + v2.Y(), v1.Z() + v2.Z());
+    }
+
+    public static Vector3D operator *(double lambda, Vector3D v)
+    {
+        return new Vector3D(Math.Round(v.X() * lambda, 10), Math.Round(v.Y() * lambda, 10), Math.Round(v.Z() * lambda, 10));
+    }
+
+    public static double operator *(Vector3D v1, Vector3D v2)
+    {
+        return Math.Round(v1.X() * v2.X(), 10) + Math.Round(v1.Y() * v2.Y(), 10) + Math.Round(v1.Z() * v2.Z(), 10);
+    }
+
+    public static Vector3D operator /(Vector3D v1, double lambda)
+    {
+        return new Vector3D(Math.Round(v1.X() / lambda, 10), Math.Round(v1.Y() / lambda, 10), Math.Round(v1.Z() / lambda, 10));
+    }
+
+    /// <summary>
+    /// Cross product.
+    /// </summary>
+    public static Vector3D operator ^(Vector3D v1, Vector3D v2)
+    {
+        return new Vector3D(Math.Round(v1.Y() * v2.Z(), 10) - Math.Round(v1.Z() * v2.Y(), 10),
+            Math.Round(v1.Z() * v2.X(), 10) - Math.Round(v1.X() * v2.Z(), 10),
+            Math.Round(v1.X() * v2.Y(), 10) - Math.Round(v1.Y() * v2.X(), 10));
+    }
+
+    /// <summary>
+    /// The sine comes from 1 - cos² and is never negative, so the sign of the angle is lost; a
+    /// zero-length vector gives a NaN cosine.
+    /// </summary>
+    public static AngleResult AngleBetween(Vector3D v1, Vector3D v2)
+    {
+        AngleResult p = new AngleResult();
+        p.Cosine(Math.Round(v1 * v2 / Math.Round(v1.Length() * v2.Length(), 10), 10));
+        p.Sine(Math.Round(Math.Sqrt(1 - Math.Round(p.Cosine() * p.Cosine(), 10)), 10));
+        return p;
+    }
+
+    /// <summary>
+    /// Eliminates coefficients between column pairs to reach a triangular form, then
+    /// back-substitutes; columns hold the equations, row 3 holds the constants.
+    /// </summary>
+    public static Vector3D SolveLinearSystem(Vector3D r1, Vector3D r2, Vector3D r3, double indep1, double indep2, double indep3)
+    {
+
+        double[,] arrayCramer = new double[4, 3];
+        arrayCramer[0, 0] = r1.X();
+        arrayCramer[1, 0] = r1.Y();
+        arrayCramer[2, 0] = r1.Z();
+        arrayCramer[3, 0] = indep1;
+        arrayCramer[0, 1] = r2.X();
+        arrayCramer[1, 1] = r2.Y();
+        arrayCramer[2, 1] = r2.Z();
+        arrayCramer[3, 1] = indep2;
+        arrayCramer[0, 2] = r3.X();
+        arrayCramer[1, 2] = r3.Y();
+        arrayCramer[2, 2] = r3.Z();
+        arrayCramer[3, 2] = indep3;
+        double demonominadorAct = arrayCramer[0, 2];
+        double demonominadorPrev = arrayCramer[0, 1];
+        // Elimination is skipped when either leading coefficient is zero, so the pivot is left as
+        // it is.
+        if (demonominadorAct != 0 && demonominadorPrev != 0)
+        {
+            for (int i = 0; i < 4; i++)
+            {
+                arrayCramer[i, 1] = Math.Round(arrayCramer[i, 1] * demonominadorAct, 10);
+                arrayCramer[i, 2] = Math.Round(arrayCramer[i, 2] * demonominadorPrev, 10);
+            }
+
+            for (int i = 0; i < 4; i++)
+            {
+                arrayCramer[i, 2] -= arrayCramer[i, 1];
+            }
+        }
+
+        demonominadorAct = arrayCramer[0, 1];
+        demonominadorPrev = arrayCramer[0, 0];
+        if (demonominadorAct != 0 && demonominadorPrev != 0)
+        {
+            for (int i = 0; i < 4; i++)
+            {
+                arrayCramer[i, 0] = Math.Round(arrayCramer[i, 0] * demonominadorAct, 10);
+                arrayCramer[i, 1] = Math.Round(arrayCramer[i, 1] * demonominadorPrev, 10);
+            }
+
+            for (int i = 0; i < 4; i++)
+            {
+                arrayCramer[i, 1] -= arrayCramer[i, 0];
+            }
+        }
+
+        demonominadorAct = arrayCramer[1, 2];
+        demonominadorPrev = arrayCramer[1, 1];
+        if (demonominadorAct != 0 && demonominadorPrev != 0)
+        {
+            for (int i = 0; i < 4; i++)
+            {
+                arrayCramer[i, 1] = Math.Round(arrayCramer[i, 1] * demonominadorAct, 10);
+                arrayCramer[i, 2] = Math.Round(arrayCramer[i, 2] * demonominadorPrev, 10);
+            }
+
+            for (int i = 0; i < 4; i++)
+            {
+                arrayCramer[i, 2] -= arrayCramer[i, 1];
+            }
+        }
+
+        Vector3D resultado = new Vector3D();
+        // A zero pivot yields 0 for that unknown instead of dividing by zero.
+        if (arrayCramer[2, 2] == 0)
+        {
+            resultado.Z(0);
+        }
+        else
+        {
+            resultado.Z(Math.Round(arrayCramer[3, 2] / arrayCramer[2, 2], 10));
+        }
+
+        if (arrayCramer[1, 1] == 0)
+        {
+            resultado.Y(0);
+        }
+        else
+        {
+            resultado.Y(Math.Round((arrayCramer[3, 1] - Math.Round(resultado.Z() * arrayCramer[2, 1], 10)) / arrayCramer[1, 1], 10));
+        }
+
+        if (arrayCramer[0, 0] == 0)
+        {
+            resultado.X(0);
+        }
+        else
+        {
+            resultado.X(Math.Round((arrayCramer[3, 0] - Math.Round(resultado.Y() * arrayCramer[1, 0], 10)
+                - Math.Round(resultado.Z() * arrayCramer[2, 0], 10)) / arrayCramer[0, 0], 10));
+        }
+
+        return resultado;
+    }
+
+    public double DistanceTo(Vector3D p)
+    {
+        return Math.Round(Math.Sqrt(Math.Round((x - p.X()) * (x - p.X()), 10)
+            + Math.Round((y - p.Y()) * (y - p.Y()), 10)
+            + Math.Round((z - p.Z()) * (z - p.Z()), 10)), 10);
+    }
+
+}
+
+/// <summary>
+/// One row of the ValoresCamara table; accessor names differ from the column names, as the reader
+/// constructor shows.
+/// </summary>
+public sealed class LayoutRecord
+{
+    private int id;
+    private float width;
+    private float height;
+    private float depth;
+    private float radius;
+    private int columns;
+    private int rows;
+    private int layers;
+    private float opacity;
+    private float brightness;
+
+    public LayoutRecord()
+    {
+    }
+
+    public LayoutRecord(System.Data.Common.DbDataReader reader)
+    {
+
+        Id(Convert.ToInt32(reader["ID_ValoresCamara"]));
+        Width(Convert.ToSingle(reader["maxThreshold"]));
+        Height(Convert.ToSingle(reader["openingThreashold"]));
+        Depth(Convert.ToSingle(reader["thresholdDif"]));
+        Radius(Convert.ToSingle(reader["srchMaxWindow"]));
+        Columns(Convert.ToInt32(reader["nAnilloEstudiada"]));
+        Rows(Convert.ToInt32(reader["nCapaEstudiada"]));
+        Layers(Convert.ToInt32(reader["numMaloAmb"]));
+        Opacity(Convert.ToSingle(reader["PixelPerPolygon"]));
+        Brightness(Convert.ToSingle(reader["PolygonReductionRate"]));
+    }
+
+    /// <summary>
+    /// Floats are written with dots as decimal separators; the id is not inserted.
+    /// </summary>
+    public void Save(System.Data.Common.DbConnection conBDD, System.Data.Common.DbTransaction transaccion)
+    {
+        System.Data.Common.DbCommand cmd = conBDD.CreateCommand();
+        cmd.Transaction = transaccion;
+        cmd.CommandText = "Insert Into ValoresCamara ("
+        + "maxThreshold,"
+        + "openingThreashold,"
+        + "thresholdDif,"
+        + "srchMaxWindow,"
+        + "nAnilloEstudiada,"
+        + "nCapaEstudiada,"
+        + "numMaloAmb,"
+        + "PixelPerPolygon,"
+        + "PolygonReductionRate"
+        + ") Values ("
+        + Convert.ToString(Width().ToString().Replace(',', '.')) + ","
+        + Convert.ToString(Height().ToString().Replace(',', '.')) + ","
+        + Convert.ToString(Depth().ToString().Replace(',', '.')) + ","
+        + Convert.ToString(Radius().ToString().Replace(',', '.')) + ","
+        + Convert.ToString(Columns()) + ","
+        + Convert.ToString(Rows()) + ","
+        + Convert.ToString(Layers()) + ","
+        + Convert.ToString(Opacity().ToString().Replace(',', '.')) + ","
+        + Convert.ToString(Brightness().ToString().Replace(',', '.')) + ")";
+        cmd.ExecuteNonQuery();
+    }
+
+    public int Id()
+    {
+        return id;
+    }
+    public void Id(int value)
+    {
+        id = value;
+    }
+
+    public float Width()
+    {
+        return width;
+    }
+    public void Width(float value)
+    {
+        width = value;
+    }
+
+    public float Height()
+    {
+        return height;
+    }
+    public void Height(float value)
+    {
+        height = value;
+    }
+
+    public float Depth()
+    {
+        return depth;
+    }
+    public void Depth(float value)
+    {
+        depth = value;
+    }
+
+    public float Radius()
+    {
+        return radius;
+    }
+    public void Radius(float value)
+    {
+        radius = value;
+    }
+
+    public int Columns()
+    {
+        return columns;
+    }
+    public void Columns(int value)
+    {
+        columns = value;
+    }
+
+    public int Rows()
+    {
+        return rows;
+    }
+    public void Rows(int value)
+    {
+        rows = value;
+    }
+
+    public int Layers()
+    {
+        return layers;
+    }
+    public void Layers(int value)
+    {
+        layers = value;
+    }
+
+    public float Opacity()
+    {
+        return opacity;
+    }
+    public void Opacity(float value)
+    {
+        opacity = value;
+    }
+
+    public float Brightness()
+    {
+        return brightness;
+    }
+    public void Brightness(float value)
+    {
+        brightness = value;
+    }
+
+}
