@@ -166,9 +166,9 @@ public sealed class AddOnLoader
                     // Module names match case-insensitively; an existing module is only
                     // reactivated, its descriptions are left as they are, and its camera is not
                     // loaded again.
-                    if (string.Compare(container.Asm.Name, name, true) == 0)
+                    if (string.Compare(container.Assembly.Name, name, true) == 0)
                     {
-                        container.Asm.Active = true;
+                        container.Assembly.Active = true;
                         todasCondiciones = false;
                         break;
                     }
@@ -176,7 +176,7 @@ public sealed class AddOnLoader
                 if (todasCondiciones)
                 {
                     ESniperModule container = new ESniperModule();
-                    container.Asm = new ModuleAssembly { Name = name, Active = true };
+                    container.Assembly = new ModuleAssembly { Name = name, Active = true };
                     foreach (ESAssemblyName altItem in description)
                     {
                         container.Description.Add(altItem);

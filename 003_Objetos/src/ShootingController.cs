@@ -125,7 +125,7 @@ internal sealed class ShootingController
 
     private DianaBase target;
 
-    private DatosDisparoTarjetas shotData;
+    private DatosDisparoTirador shotData;
 
     private PuntoImpacto impact;
 
@@ -202,7 +202,7 @@ internal sealed class ShootingController
     public ShootingController(IESniperAppWeb b)
     {
         app = b;
-        shotData = new DatosDisparoTarjetas();
+        shotData = new DatosDisparoTirador();
         InitializeRules();
         InitializePatterns();
     }
@@ -473,7 +473,7 @@ internal sealed class ShootingController
             List<ParClaveValor<string, string>> lsSalida = new List<ParClaveValor<string, string>>();
             foreach (ParClaveValor<ParClaveValor<int, string>, string> o in lista)
             {
-                lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kb(), o.ru().ru() + "|" + o.ru().rw() + "|" + o.rw()));
+                lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kb(), o.Clave().Clave() + "|" + o.Clave().Valor() + "|" + o.Valor()));
             }
             app.SendMessageList(lsSalida);
         }
@@ -489,17 +489,17 @@ internal sealed class ShootingController
     {
         List<ParClaveValor<string, string>> lsSalida = new List<ParClaveValor<string, string>>();
 
-        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ie() + "|" + shotData.Arma.ru().ToString()));
-        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ii() + "|" + shotData.Distancia.ru().ToString()));
-        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ij() + "|" + shotData.Luz.ru().ToString()));
-        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.il() + "|" + shotData.Municion.ru().ToString()));
-        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.im() + "|" + shotData.Optica.ru().ToString()));
-        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.io() + "|" + shotData.Posicion.ru().ToString()));
-        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.iq() + "|" + shotData.Propulsion.ru().ToString()));
-        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ip() + "|" + shotData.Presion.ru().ToString()));
-        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.it() + "|" + shotData.Temperatura.ru().ToString()));
-        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.iv() + "|" + shotData.Viento.ru().ToString()));
-        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ir() + "|" + shotData.TTiro.ru().ToString()));
+        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ie() + "|" + shotData.Arma.Clave().ToString()));
+        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ii() + "|" + shotData.Distancia.Clave().ToString()));
+        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ij() + "|" + shotData.Luz.Clave().ToString()));
+        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.il() + "|" + shotData.Municion.Clave().ToString()));
+        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.im() + "|" + shotData.Optica.Clave().ToString()));
+        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.io() + "|" + shotData.Posicion.Clave().ToString()));
+        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.iq() + "|" + shotData.Propulsion.Clave().ToString()));
+        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ip() + "|" + shotData.Presion.Clave().ToString()));
+        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.it() + "|" + shotData.Temperatura.Clave().ToString()));
+        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.iv() + "|" + shotData.Viento.Clave().ToString()));
+        lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ir() + "|" + shotData.TTiro.Clave().ToString()));
 
         app.SendMessageList(lsSalida);
     }
@@ -876,62 +876,62 @@ internal sealed class ShootingController
         if (b.lp() != null)
         {
             shotData.Arma = new ParClaveValor<int, string>(b.lp().Value, string.Empty);
-            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ie() + "|" + shotData.Arma.ru().ToString()));
+            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ie() + "|" + shotData.Arma.Clave().ToString()));
 
         }
 
         if (b.lo() != null)
         {
             shotData.Distancia = new ParClaveValor<int, string>(b.lo().Value, string.Empty);
-            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ii() + "|" + shotData.Distancia.ru().ToString()));
+            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ii() + "|" + shotData.Distancia.Clave().ToString()));
         }
 
         if (b.li() != null)
         {
             shotData.Luz = new ParClaveValor<int, string>(b.li().Value, string.Empty);
-            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ij() + "|" + shotData.Luz.ru().ToString()));
+            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ij() + "|" + shotData.Luz.Clave().ToString()));
         }
 
         if (b.lm() != null)
         {
             shotData.Municion = new ParClaveValor<int, string>(b.lm().Value, string.Empty);
-            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.il() + "|" + shotData.Municion.ru().ToString()));
+            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.il() + "|" + shotData.Municion.Clave().ToString()));
         }
 
         if (b.lj() != null)
         {
             shotData.Optica = new ParClaveValor<int, string>(b.lj().Value, string.Empty);
-            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.im() + "|" + shotData.Optica.ru().ToString()));
+            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.im() + "|" + shotData.Optica.Clave().ToString()));
         }
 
         if (b.sl() != null)
         {
             shotData.Posicion = new ParClaveValor<int, string>(b.sl().Value, string.Empty);
-            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.io() + "|" + shotData.Posicion.ru().ToString()));
+            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.io() + "|" + shotData.Posicion.Clave().ToString()));
         }
 
         if (b.lk() != null)
         {
             shotData.Propulsion = new ParClaveValor<int, string>(b.lk().Value, string.Empty);
-            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.iq() + "|" + shotData.Propulsion.ru().ToString()));
+            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.iq() + "|" + shotData.Propulsion.Clave().ToString()));
         }
 
         if (b.lq() != null)
         {
             shotData.Presion = new ParClaveValor<int, string>(b.lq().Value, string.Empty);
-            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ip() + "|" + shotData.Presion.ru().ToString()));
+            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ip() + "|" + shotData.Presion.Clave().ToString()));
         }
 
         if (b.ll() != null)
         {
             shotData.Temperatura = new ParClaveValor<int, string>(b.ll().Value, string.Empty);
-            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.it() + "|" + shotData.Temperatura.ru().ToString()));
+            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.it() + "|" + shotData.Temperatura.Clave().ToString()));
         }
 
         if (b.ln() != null)
         {
             shotData.Viento = new ParClaveValor<int, string>(b.ln().Value, string.Empty);
-            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.iv() + "|" + shotData.Viento.ru().ToString()));
+            lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.iv() + "|" + shotData.Viento.Clave().ToString()));
         }
 
         if (lsSalida.Count > 0)
@@ -1149,19 +1149,19 @@ internal sealed class ShootingController
                             app.SendMessage(MessageKeys.ka(), MessageKeys.ko());
                             PlayerRecord oAz = new PlayerRecord();
 
-                            oAz.Rank(shotData.Arma.ru()); // ARMA
-                            oAz.Group(shotData.Distancia.ru()); // DISTANCIA
-                            oAz.Luck(shotData.Luz.ru()); // LUZ
-                            oAz.Health(shotData.Municion.ru()); // MUNICION
-                            oAz.Power(shotData.Optica.ru()); // OPTICA
-                            oAz.Agility(shotData.Posicion.ru()); // POSICION
-                            oAz.Armor(shotData.Propulsion.ru()); // PROPULSION
-                            oAz.Wisdom(shotData.Temperatura.ru()); // TEMPERATURA
-                            oAz.PositionX(shotData.Tirador.ru()); // TIRADOR
-                            oAz.Stamina(shotData.Viento.ru()); // VIENTO
-                            oAz.Tick(shotData.Diana.ru().ru()); // CODBLANCO
-                            oAz.Gold(shotData.Modalidad.ru()); // MODALIDAD
-                            oAz.Deaths(shotData.Presion.ru()); // PRESION
+                            oAz.Rank(shotData.Arma.Clave()); // ARMA
+                            oAz.Group(shotData.Distancia.Clave()); // DISTANCIA
+                            oAz.Luck(shotData.Luz.Clave()); // LUZ
+                            oAz.Health(shotData.Municion.Clave()); // MUNICION
+                            oAz.Power(shotData.Optica.Clave()); // OPTICA
+                            oAz.Agility(shotData.Posicion.Clave()); // POSICION
+                            oAz.Armor(shotData.Propulsion.Clave()); // PROPULSION
+                            oAz.Wisdom(shotData.Temperatura.Clave()); // TEMPERATURA
+                            oAz.PositionX(shotData.Tirador.Clave()); // TIRADOR
+                            oAz.Stamina(shotData.Viento.Clave()); // VIENTO
+                            oAz.Tick(shotData.Diana.Clave().Clave()); // CODBLANCO
+                            oAz.Gold(shotData.Modalidad.Clave()); // MODALIDAD
+                            oAz.Deaths(shotData.Presion.Clave()); // PRESION
 
                             // The target cell number, 1-based, is stored with the shot.
                             oAz.PositionY((int)currentTarget); // DSHOT
@@ -1671,26 +1671,26 @@ internal sealed class ShootingController
                 return;
         }
 
-        dataComplete = (shotData.Arma.ru() > 0) &&
-            (shotData.Diana.ru().ru() > 0) &&
-            (shotData.Distancia.ru() > 0) &&
-            (shotData.Luz.ru() > 0) &&
-            (shotData.Municion.ru() > 0) &&
-            (shotData.Optica.ru() > 0) &&
-            (shotData.Posicion.ru() > 0) &&
-            (shotData.Propulsion.ru() > 0) &&
-            (shotData.Temperatura.ru() > 0) &&
-            (shotData.Tirador.ru() > 0) &&
-            (shotData.Viento.ru() > 0) &&
-            (shotData.Modalidad.ru() > 0) &&
-            (shotData.Presion.ru() > 0);
+        dataComplete = (shotData.Arma.Clave() > 0) &&
+            (shotData.Diana.Clave().Clave() > 0) &&
+            (shotData.Distancia.Clave() > 0) &&
+            (shotData.Luz.Clave() > 0) &&
+            (shotData.Municion.Clave() > 0) &&
+            (shotData.Optica.Clave() > 0) &&
+            (shotData.Posicion.Clave() > 0) &&
+            (shotData.Propulsion.Clave() > 0) &&
+            (shotData.Temperatura.Clave() > 0) &&
+            (shotData.Tirador.Clave() > 0) &&
+            (shotData.Viento.Clave() > 0) &&
+            (shotData.Modalidad.Clave() > 0) &&
+            (shotData.Presion.Clave() > 0);
 
         if (dataComplete)
             app.SendMessage(MessageKeys.jb(), MessageKeys.hz());
         else
             app.SendMessage(MessageKeys.ja(), MessageKeys.hz());
 
-        freeTarget = shotData.Diana.ru().ru() == -1;
+        freeTarget = shotData.Diana.Clave().Clave() == -1;
         if (freeTarget)
         {
             app.SendMessage(MessageKeys.jb(), MessageKeys.sh());
@@ -2173,7 +2173,7 @@ internal sealed class ShootingController
                     DbConnection dc = app.Conexion;
                     dcCom = dc.CreateCommand();
 
-                    dcCom.CommandText = "UPDATE Incidentes SET Finalizado = 'T' WHERE IdInci = " + shotData.Diana.ru().ru().ToString();
+                    dcCom.CommandText = "UPDATE Incidentes SET Finalizado = 'T' WHERE IdInci = " + shotData.Diana.Clave().Clave().ToString();
                     dcCom.ExecuteNonQuery();
                 }
                 // The class code is passed only when CODECLS enabled it. Otherwise 0 is passed.
@@ -2275,17 +2275,17 @@ internal sealed class ShootingController
             DianaBase dbDiana = null;
 
             // Code -1 loads a free target without the database.
-            if (shotData.Diana.ru().ru() == -1)
+            if (shotData.Diana.Clave().Clave() == -1)
             {
-                dbDiana = DianaBase.CargarDiana(shotData.Diana.ru().ru());
+                dbDiana = DianaBase.CargarDiana(shotData.Diana.Clave().Clave());
             }
-            else if (shotData.Diana.ru().ru() != 0)
+            else if (shotData.Diana.Clave().Clave() != 0)
             {
                 try
                 {
                     app.Conexion.Open();
                     DianaBase.Conexion = app.Conexion;
-                    dbDiana = DianaBase.CargarDiana(shotData.Diana.ru().ru());
+                    dbDiana = DianaBase.CargarDiana(shotData.Diana.Clave().Clave());
                 }
                 finally
                 {
@@ -2346,7 +2346,7 @@ internal sealed class ShootingController
             {
                 app.Conexion.Open();
 
-                dbTarjeta = new ShooterRecord(shotData.TTiro.ru(), app.Conexion);
+                dbTarjeta = new ShooterRecord(shotData.TTiro.Clave(), app.Conexion);
             }
             finally
             {

@@ -14,7 +14,7 @@ namespace E_SniperWebServer
             routes.MapRoute(
                 "Default", // Route name
                 "{Language}/{controller}/{action}/{puesto}/{param}", // URL with parameters
-                new { controller = "tiro", action = UrlParameter.Optional, puesto = UrlParameter.Optional }, // Parameter defaults
+                new { controller = "tiro", action = UrlParameter.Optional, puesto = UrlParameter.Optional, param = UrlParameter.Optional }, // Parameter defaults
                 new { Language = "e[sn]" }
             );
             // Matches only numeric station ids, so other three-segment URLs do not land here.

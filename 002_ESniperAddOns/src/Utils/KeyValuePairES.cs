@@ -30,6 +30,21 @@ namespace E_Sniper.AddOns.Utils
             set { m_oValor = value; }
         }
 
+        public C Clave()
+        {
+            return m_oClave;
+        }
+
+        public V Valor()
+        {
+            return m_oValor;
+        }
+
+        public bool Equals(KeyValuePairES<C, V> otro)
+        {
+            return otro != null && Equals(m_oClave, otro.Key) && Equals(m_oValor, otro.Value);
+        }
+
         public override string ToString()
         {
             return m_oValor.ToString();

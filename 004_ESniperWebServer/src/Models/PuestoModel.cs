@@ -26,7 +26,7 @@ namespace E_SniperWebServer.Models
         /// Inserts a non-admin station and reads back its new key; the connection must be closed on
         /// entry, since Open is called here.
         /// </summary>
-        public PuestoModel(string nom, DbConnection conexion, DbTransaction tran)
+        public PuestoModel(string nom, DbConnection conexion, DbTransaction tran = null)
         {
             try
             {
@@ -135,7 +135,7 @@ namespace E_SniperWebServer.Models
         /// <summary>
         /// Opens and closes the connection itself, so it must be called with the connection closed.
         /// </summary>
-        public void Update(DbConnection conexion, DbTransaction tran)
+        public void Update(DbConnection conexion, DbTransaction tran = null)
         {
             try
             {
@@ -172,7 +172,7 @@ namespace E_SniperWebServer.Models
         /// <summary>
         /// Creates the parameters row; the camera and language are left unset.
         /// </summary>
-        public ParametrosPuesto(int puesto, string ruta, DbConnection conexion, DbTransaction tran)
+        public ParametrosPuesto(int puesto, string ruta, DbConnection conexion, DbTransaction tran = null)
         {
             try
             {
@@ -233,7 +233,7 @@ namespace E_SniperWebServer.Models
         public string rutatrabajo { get; set; }
         public CamaraPuesto camara { get; set; }
         public string idioma { get; set; }
-        public void Update(DbConnection conexion, DbTransaction tran)
+        public void Update(DbConnection conexion, DbTransaction tran = null)
         {
             DbCommand cmdupd = conexion.CreateCommand();
             cmdupd.Transaction = tran;
@@ -317,7 +317,7 @@ namespace E_SniperWebServer.Models
         /// Removes only the first match; unknown ids do nothing. The connection is opened here for
         /// the cascade in PuestoModel.Delete.
         /// </summary>
-        public void Delete(int puesto, DbConnection conexion, DbTransaction tran)
+        public void Delete(int puesto, DbConnection conexion, DbTransaction tran = null)
         {
             try
             {
@@ -392,7 +392,7 @@ namespace E_SniperWebServer.Models
         /// Creates a camera and copies its model's parameter templates into parametros_camara, with
         /// valor left unset.
         /// </summary>
-        public CamaraPuesto(int idm, string nom, DbConnection conexion, DbTransaction tran)
+        public CamaraPuesto(int idm, string nom, DbConnection conexion, DbTransaction tran = null)
         {
             try
             {
@@ -466,7 +466,7 @@ namespace E_SniperWebServer.Models
         /// Changing the model deletes the camera's parameters, then rereads them, giving an empty
         /// list; no templates are copied from the new model.
         /// </summary>
-        public void Update(int idmod, string nom, DbConnection conexion, DbTransaction tran)
+        public void Update(int idmod, string nom, DbConnection conexion, DbTransaction tran = null)
         {
             try
             {
@@ -501,7 +501,7 @@ namespace E_SniperWebServer.Models
         /// <summary>
         /// Parameter ids not in the loaded list are ignored without error.
         /// </summary>
-        public void UpdateParam(int id, string val, DbConnection conexion, DbTransaction tran)
+        public void UpdateParam(int id, string val, DbConnection conexion, DbTransaction tran = null)
         {
             try
             {

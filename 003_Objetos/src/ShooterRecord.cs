@@ -1,0 +1,77 @@
+using System;
+using System.Data.Common;
+
+/// <summary>
+/// A shooting card of the TarjetasTiro table: the optional values it sets for a shot. A column
+/// left NULL, or a card that does not exist, leaves that value unset.
+/// </summary>
+public sealed class ShooterRecord
+{
+    private int? arma;
+    private int? distancia;
+    private int? luz;
+    private int? municion;
+    private int? optica;
+    private int? posicion;
+    private int? propulsion;
+    private int? presion;
+    private int? temperatura;
+    private int? viento;
+
+    public ShooterRecord(int codigo, DbConnection conexion)
+    {
+        DbCommand cmd = conexion.CreateCommand();
+        cmd.CommandText = "SELECT Arma, Distancia, Luz, Municion, Optica, Posicion, Propulsion, Presion, Temperatura, Viento FROM TarjetasTiro WHERE CodTarjeta = @codigo";
+        DbParameter parametro = cmd.CreateParameter();
+        parametro.ParameterName = "@codigo";
+        parametro.Value = codigo;
+        cmd.Parameters.Add(parametro);
+        using (DbDataReader reader = cmd.ExecuteReader())
+        {
+            if (reader.Read())
+            {
+                arma = Leer(reader, "Arma");
+                distancia = Leer(reader, "Distancia");
+                luz = Leer(reader, "Luz");
+                municion = Leer(reader, "Municion");
+                optica = Leer(reader, "Optica");
+                posicion = Leer(reader, "Posicion");
+                propulsion = Leer(reader, "Propulsion");
+                presion = Leer(reader, "Presion");
+                temperatura = Leer(reader, "Temperatura");
+                viento = Leer(reader, "Viento");
+            }
+        }
+    }
+
+    private static int? Leer(DbDataReader reader, string columna)
+    {
+        object valor = reader[columna];
+        if (valor == null || valor is DBNull)
+        {
+            return null;
+        }
+        return Convert.ToInt32(valor);
+    }
+
+    // ARMA
+    public int? lp() { return arma; }
+    // DISTANCIA
+    public int? lo() { return distancia; }
+    // LUZ
+    public int? li() { return luz; }
+    // MUNICION
+    public int? lm() { return municion; }
+    // OPTICA
+    public int? lj() { return optica; }
+    // POSICION
+    public int? sl() { return posicion; }
+    // PROPULSION
+    public int? lk() { return propulsion; }
+    // PRESION
+    public int? lq() { return presion; }
+    // TEMPERATURA
+    public int? ll() { return temperatura; }
+    // VIENTO
+    public int? ln() { return viento; }
+}

@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="E_SniperWebServer.MvcApplication" Language="C#" %>
