@@ -146,11 +146,10 @@ internal sealed class ConsoleSession : IESniperAppWeb
     }
 
     /// <summary>
-    /// Keeps the session's windows answering; true once the session has ended.
+    /// Waits a moment; true once the session has ended.
     /// </summary>
     public bool Loop()
     {
-        Application.DoEvents();
         Thread.Sleep(50);
         return m_bTerminado;
     }
