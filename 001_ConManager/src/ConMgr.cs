@@ -83,7 +83,6 @@ namespace ConManager
                     // The keys server, User Id and password must match the ones LeerConexion reads
                     // for the non-SqlClient case.
                     string Conn = string.Format("database=esniperweb;" +
-                                    "Integrated Security=True;" +
                                     "password={0};server={1};User Id={2}",
                                      TxtPwd.Text, TxtServidor.Text,
                                      TxtUsuario.Text);
