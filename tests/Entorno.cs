@@ -88,7 +88,7 @@ namespace ESniper.Tests
         /// </summary>
         internal static Process Lanzar(string argumentos, string camaras = null)
         {
-            ProcessStartInfo psi = new ProcessStartInfo("mono", "E-SniperConsola.exe " + argumentos)
+            ProcessStartInfo psi = new ProcessStartInfo("mono", ("E-SniperConsola.exe " + argumentos).Trim())
             {
                 WorkingDirectory = Consola,
                 UseShellExecute = false,
@@ -107,7 +107,7 @@ namespace ESniper.Tests
             if (p != null && !p.HasExited)
             {
                 p.Kill();
-                p.WaitForExit();
+                p.WaitForExit(10000);
             }
         }
     }
