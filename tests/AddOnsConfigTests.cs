@@ -1,3 +1,4 @@
+using System;
 using System.Configuration;
 using System.Globalization;
 using System.IO;
@@ -9,42 +10,21 @@ namespace ESniper.Tests
 {
     public class AddOnsConfigTests
     {
-        private static Configuration Abrir(string fichero)
+        private static ESniperModule Ultimo(ESniperAddOns seccion)
         {
-            return ConfigurationManager.OpenMappedExeConfiguration(new ExeConfigurationFileMap { ExeConfigFilename = fichero }, ConfigurationUserLevel.None);
+            ESniperModule ultimo = null;
+            foreach (ESniperModule m in seccion.Modules) ultimo = m;
+            return ultimo;
         }
 
         [Fact]
         public void ModulesReadBackAndSavedModuleComesBack()
         {
-            string fichero = Path.Combine(Path.GetTempPath(), "addons-" + Path.GetRandomFileName() + ".config");
-            File.WriteAllText(fichero, @"<?xml version=""1.0""?>
-<configuration>
-  <configSections><section name=""ESniperAddOns"" type=""E_Sniper.AddOns.Utils.ESniperAddOns, E-Sniper.AddOns"" /></configSections>
-  <ESniperAddOns><addonmodules>
-    <add><assembly name=""Uno.dll"" active=""false"" /><description><add lang=""es"" name=""Cámara uno"" /><add lang=""en"" name=""Camera one"" /></description></add>
-  </addonmodules></ESniperAddOns>
-</configuration>");
-            ESniperAddOns seccion = (ESniperAddOns)Abrir(fichero).GetSection("ESniperAddOns");
-            ESniperModule uno = null;
-            foreach (ESniperModule m in seccion.Modules) uno = m;
+            // The section as a program reads its own .config (this assembly's App.config).
+            ESniperModule uno = Ultimo((ESniperAddOns)ConfigurationManager.GetSection("ESniperAddOns"));
             Assert.Equal("Uno.dll", uno.Assembly.Name);
             Assert.False(uno.Assembly.Active);
             Assert.Equal(2, uno.Description.Count);
-
-            Configuration config = Abrir(fichero);
-            ESniperModule dos = new ESniperModule();
-            dos.Assembly = new ModuleAssembly { Name = "Dos.dll", Active = true };
-            ((ESniperAddOns)config.GetSection("ESniperAddOns")).Modules.Add(dos);
-            config.Save(ConfigurationSaveMode.Modified);
-
-            ESniperModule leido = null;
-            foreach (ESniperModule m in ((ESniperAddOns)Abrir(fichero).GetSection("ESniperAddOns")).Modules) leido = m;
-            Assert.Equal("Dos.dll", leido.Assembly.Name);
-            Assert.True(leido.Assembly.Active);
-            // With no description the module shows its assembly name.
-            Assert.Equal("Dos.dll", leido.ToString());
-
             CultureInfo antes = Thread.CurrentThread.CurrentCulture;
             try
             {
@@ -57,6 +37,22 @@ namespace ESniper.Tests
             {
                 Thread.CurrentThread.CurrentCulture = antes;
             }
+
+            // A module added and saved comes back the same.
+            string fichero = Path.Combine(Path.GetTempPath(), "addons-" + Path.GetRandomFileName() + ".config");
+            File.Copy(AppDomain.CurrentDomain.SetupInformation.ConfigurationFile, fichero);
+            ExeConfigurationFileMap mapa = new ExeConfigurationFileMap { ExeConfigFilename = fichero };
+            Configuration config = ConfigurationManager.OpenMappedExeConfiguration(mapa, ConfigurationUserLevel.None);
+            ESniperModule dos = new ESniperModule();
+            dos.Assembly = new ModuleAssembly { Name = "Dos.dll", Active = true };
+            ((ESniperAddOns)config.GetSection("ESniperAddOns")).Modules.Add(dos);
+            config.Save(ConfigurationSaveMode.Modified);
+
+            ESniperModule leido = Ultimo((ESniperAddOns)ConfigurationManager.OpenMappedExeConfiguration(mapa, ConfigurationUserLevel.None).GetSection("ESniperAddOns"));
+            Assert.Equal("Dos.dll", leido.Assembly.Name);
+            Assert.True(leido.Assembly.Active);
+            // With no description the module shows its assembly name.
+            Assert.Equal("Dos.dll", leido.ToString());
         }
     }
 }

@@ -58,6 +58,20 @@ namespace ESniper.Tests
             Assert.Equal(-1, multi.Puntuacion(new PointF(40, 0), 0));
         }
 
+        [Fact]
+        public void TargetListSortsByItsText()
+        {
+            List<ParClaveValor<ParClaveValor<int, string>, string>> lista = new List<ParClaveValor<ParClaveValor<int, string>, string>>
+            {
+                new ParClaveValor<ParClaveValor<int, string>, string>(new ParClaveValor<int, string>(2, "Suizo"), "2|10.0m (B - Suizo)"),
+                new ParClaveValor<ParClaveValor<int, string>, string>(new ParClaveValor<int, string>(10, "AEPC"), "10|10.0m (A - AEPC)"),
+            };
+            // By the text, not by the code.
+            lista.Sort();
+            Assert.Equal(10, lista[0].Clave().Clave());
+            Assert.Equal("AEPC", lista[0].Clave().Valor());
+        }
+
         /// <summary>
         /// An add-on target: a grid of 2 x 2 targets that scores 10 inside 5 mm and 1 elsewhere.
         /// </summary>
