@@ -56,6 +56,12 @@ namespace ESniper.Tests
         public SitioTests(Sitio sitio)
         {
             Entorno.CrearBasesDeDatos();
+            // The working folders of the stations of earlier tests.
+            foreach (string carpeta in Directory.GetDirectories(Entorno.Consola))
+            {
+                int id;
+                if (int.TryParse(Path.GetFileName(carpeta), out id)) Directory.Delete(carpeta, true);
+            }
             cliente = new HttpClient(new HttpClientHandler { CookieContainer = new CookieContainer(), AllowAutoRedirect = false });
         }
 
@@ -105,78 +111,107 @@ namespace ESniper.Tests
         }
 
         [Fact]
-        public void AdminAddsSelectsUpdatesAndDeletesStations()
+        public void AdminPageListsStationsAndCameraModels()
         {
             Entorno.Sql(Entorno.Web, "INSERT INTO modelos_camara(id_modelo, nombre, uid) VALUES (5, 'Modelo IP', 'X')");
-            Entorno.Sql(Entorno.Web, "INSERT INTO parametros_modelo(id_modelo, nombre_en, nombre_es, UID) VALUES (5, 'url', 'url', 1)");
-            int uno = NuevoPuesto("uno");
-            int dos = NuevoPuesto("dos");
-            string carpeta = Path.Combine(Entorno.Consola, uno.ToString());
-            Assert.True(Directory.Exists(carpeta));
-            Assert.Equal(carpeta, Entorno.Sql(Entorno.Web, "SELECT ruta_trabajo FROM parametros_puesto WHERE id_puesto = @p0", uno));
-
+            int id = NuevoPuesto("uno");
+            string admin = Pagina("/es/tiro/admin/1");
+            Assert.Contains("<a href=\"/es/tiro/selpuesto/1/" + id + "\">uno</a> <a href=\"/es/tiro/deletepuesto/1/" + id + "\">X</a>", admin);
             // The detected camera and the database's models, the local model left out.
-            string admin = Pagina("/es/tiro/selpuesto/1/" + uno);
             Assert.Contains(">webcam1</option>", admin);
             Assert.Contains(">Modelo IP</option>", admin);
             Assert.DoesNotContain(">Local</option>", admin);
-            Assert.Contains("action=\"/es/tiro/updatepuesto/" + uno + "/", admin);
-
-            Post("/es/tiro/updatepuesto/" + uno + "/datos", "nombre", "uno-b", "modcamara", "5", "nomcamara", "ip1");
-            int camara = Entorno.Entero(Entorno.Web, "SELECT id_camara FROM parametros_puesto WHERE id_puesto = @p0", uno);
-            Assert.Equal("ip1", Entorno.Sql(Entorno.Web, "SELECT nombre FROM camaras WHERE id_camara = @p0", camara));
-            int parametro = Entorno.Entero(Entorno.Web, "SELECT id_parametro FROM parametros_camara WHERE id_camara = @p0", camara);
-            Post("/es/tiro/updatepuesto/" + uno + "/datos", "nombre", "uno-b", "modcamara", "5", "nomcamara", "ip1",
-                "parametros[0].id", parametro.ToString(), "parametros[0].valor", "http://127.0.0.1:8000/");
-            Assert.Equal("http://127.0.0.1:8000/", Entorno.Sql(Entorno.Web, "SELECT valor FROM parametros_camara WHERE id_parametro = @p0", parametro));
-            Assert.Contains("value=\"uno-b\"", Pagina("/es/tiro/selpuesto/1/" + uno));
-
-            Pagina("/es/tiro/deletepuesto/1/" + uno);
-            Assert.False(Directory.Exists(carpeta));
-            Assert.Equal(0, Entorno.Entero(Entorno.Web, "SELECT count(*) FROM puestos WHERE id_puesto = @p0", uno));
-            Assert.Equal(0, Entorno.Entero(Entorno.Web, "SELECT count(*) FROM camaras"));
-            Assert.Equal(1, Entorno.Entero(Entorno.Web, "SELECT count(*) FROM parametros_puesto"));
-            Pagina("/es/tiro/deletepuesto/1/" + dos);
         }
 
         [Fact]
-        public void AdminChangesThePasswordAndSendsTheLauncherItsCommands()
+        public void AddStationCreatesItsRowsAndFolder()
         {
-            int id = NuevoPuesto("tres");
+            int id = NuevoPuesto("uno");
+            string carpeta = Path.Combine(Entorno.Consola, id.ToString());
+            Assert.True(Directory.Exists(carpeta));
+            Assert.Equal(carpeta, Entorno.Sql(Entorno.Web, "SELECT ruta_trabajo FROM parametros_puesto WHERE id_puesto = @p0", id));
+        }
+
+        [Fact]
+        public void SelectStationShowsItsForm()
+        {
+            NuevoPuesto("uno");
+            int dos = NuevoPuesto("dos");
+            string admin = Pagina("/es/tiro/selpuesto/1/" + dos);
+            Assert.Contains("action=\"/es/tiro/updatepuesto/" + dos + "/datos\"", admin);
+            Assert.Contains("<input name=\"nombre\" value=\"dos\" />", admin);
+        }
+
+        [Fact]
+        public void UpdateStationStoresNameCameraAndParameters()
+        {
+            Entorno.Sql(Entorno.Web, "INSERT INTO modelos_camara(id_modelo, nombre, uid) VALUES (5, 'Modelo IP', 'X')");
+            Entorno.Sql(Entorno.Web, "INSERT INTO parametros_modelo(id_modelo, nombre_en, nombre_es, UID) VALUES (5, 'url', 'url', 1)");
+            int id = NuevoPuesto("uno");
+            Post("/es/tiro/updatepuesto/" + id + "/datos", "nombre", "uno-b", "modcamara", "5", "nomcamara", "ip1");
+            int camara = Entorno.Entero(Entorno.Web, "SELECT id_camara FROM parametros_puesto WHERE id_puesto = @p0", id);
+            Assert.Equal("ip1", Entorno.Sql(Entorno.Web, "SELECT nombre FROM camaras WHERE id_camara = @p0", camara));
+            Assert.Equal("uno-b", Entorno.Sql(Entorno.Web, "SELECT puesto FROM puestos WHERE id_puesto = @p0", id));
+
+            int parametro = Entorno.Entero(Entorno.Web, "SELECT id_parametro FROM parametros_camara WHERE id_camara = @p0", camara);
+            Post("/es/tiro/updatepuesto/" + id + "/datos", "nombre", "uno-b", "modcamara", "5", "nomcamara", "ip2",
+                "parametros[0].id", parametro.ToString(), "parametros[0].valor", "http://127.0.0.1:8000/");
+            Assert.Equal("http://127.0.0.1:8000/", Entorno.Sql(Entorno.Web, "SELECT valor FROM parametros_camara WHERE id_parametro = @p0", parametro));
+            Assert.Contains("name=\"parametros[0].valor\" value=\"http://127.0.0.1:8000/\"", Pagina("/es/tiro/selpuesto/1/" + id));
+            Assert.Equal("ip2", Entorno.Sql(Entorno.Web, "SELECT nombre FROM camaras WHERE id_camara = @p0", camara));
+        }
+
+        [Fact]
+        public void DeleteStationRemovesItsRowsAndFolder()
+        {
+            int id = NuevoPuesto("uno");
+            Post("/es/tiro/updatepuesto/" + id + "/datos", "nombre", "uno", "modcamara", "1", "nomcamara", "webcam1");
+            Pagina("/es/tiro/deletepuesto/1/" + id);
+            Assert.False(Directory.Exists(Path.Combine(Entorno.Consola, id.ToString())));
+            Assert.Equal(0, Entorno.Entero(Entorno.Web, "SELECT count(*) FROM puestos WHERE id_puesto = @p0", id));
+            Assert.Equal(0, Entorno.Entero(Entorno.Web, "SELECT count(*) FROM parametros_puesto"));
+            Assert.Equal(0, Entorno.Entero(Entorno.Web, "SELECT count(*) FROM camaras"));
+        }
+
+        [Fact]
+        public void ChangePasswordOpensTheAdminPageWithTheNewOne()
+        {
+            Login("admin");
             Post("/es/tiro/chgpwd/1/pwd", "password", "nueva");
             Assert.Null(Login("admin"));
             Assert.Equal("/es/tiro/admin/1", Login("nueva"));
-
-            Pagina("/es/tiro/InstalarAddOn/1/" + id);
-            Assert.Equal("addon", Entorno.Sql(Entorno.Web, "SELECT comando FROM mensajes WHERE origen = 2"));
-
-            string ajuste = Pagina("/en/tiro/ajuste/1/" + id);
-            Assert.Contains("data-val=\"LEER\"", ajuste);
-            Assert.Equal("launch", Entorno.Sql(Entorno.Web, "SELECT comando FROM mensajes WHERE origen = 2 AND id_puesto = @p0", id));
-            Assert.Equal("en", Entorno.Sql(Entorno.Web, "SELECT idioma FROM parametros_puesto WHERE id_puesto = @p0", id));
-            Pagina("/es/tiro/deletepuesto/1/" + id);
         }
 
         [Fact]
-        public void ShooterPageTalksThroughTheMessageEndpoints()
+        public void InstallAddOnSendsTheLauncherAddon()
+        {
+            Login("admin");
+            Assert.Contains("/es/tiro/InstalarAddOn/1/", Pagina("/es/tiro/InstalarAddOn/1/0"));
+            Assert.Equal("addon", Entorno.Sql(Entorno.Web, "SELECT comando FROM mensajes WHERE origen = 2"));
+        }
+
+        [Fact]
+        public void CameraAdjustmentLaunchesTheStation()
+        {
+            int id = NuevoPuesto("tres");
+            string ajuste = Pagina("/en/tiro/ajuste/1/" + id);
+            Assert.Contains("data-val=\"LEER\">Frame</button>", ajuste);
+            Assert.Contains("data-val=\"PUNTOS\">End Frame</button>", ajuste);
+            Assert.Equal("launch", Entorno.Sql(Entorno.Web, "SELECT comando FROM mensajes WHERE origen = 2 AND id_puesto = @p0", id));
+            Assert.Equal("en", Entorno.Sql(Entorno.Web, "SELECT idioma FROM parametros_puesto WHERE id_puesto = @p0", id));
+        }
+
+        [Fact]
+        public void ShooterPageShowsTheShotParametersAndButtons()
         {
             int id = NuevoPuesto("cuatro");
             Login("cuatro");
             string tirador = Pagina("/es/tiro/tirador/" + id);
-            Assert.Contains("data-cmd=\"TTIRO\"", tirador);
-            Assert.Contains("Tarjeta tiro", tirador);
+            Assert.Contains("<label>Tarjeta tiro <input id=\"paramttiro\" value=\"\" /></label> <button data-cmd=\"TTIRO\" data-from=\"paramttiro\">", tirador);
+            Assert.Contains("data-cmd=\"OPTIONS\" data-val=\"CAPTURAR\">Disparar</button>", tirador);
+            Assert.Contains("<img id=\"imagen\"", tirador);
             Assert.Contains("enctype=\"multipart/form-data\"", tirador);
-
-            Post("/tiro/sendmessage/" + id, "comando", "START", "mensaje", "-1");
-            Assert.Equal("-1", Entorno.Sql(Entorno.Web, "SELECT mensaje FROM mensajes WHERE origen = 0 AND id_puesto = @p0 AND comando = 'START'", id));
-            Post("/tiro/sendsrvmessage/" + id, "comando", "launch", "mensaje", id.ToString());
-            Assert.Equal(id.ToString(), Entorno.Sql(Entorno.Web, "SELECT mensaje FROM mensajes WHERE origen = 2", id));
-
-            Entorno.Sql(Entorno.Web, "INSERT INTO mensajes(origen, id_puesto, comando, mensaje) VALUES (1, @p0, '', 'VIEWBMP:x|1.JPG'), (1, @p0, '', '0')", id);
-            Assert.Equal("[{\"comando\":\"\",\"mensaje\":\"VIEWBMP:x|1.JPG\"},{\"comando\":\"\",\"mensaje\":\"0\"},{\"comando\":\"end\",\"mensaje\":\"\"}]", Pagina("/tiro/getmessages/" + id));
-            // Each message is handed out once.
-            Assert.Equal("[{\"comando\":\"end\",\"mensaje\":\"\"}]", Pagina("/tiro/getmessages/" + id));
-            Pagina("/es/tiro/deletepuesto/1/" + id);
+            Assert.Equal("es", Entorno.Sql(Entorno.Web, "SELECT idioma FROM parametros_puesto WHERE id_puesto = @p0", id));
         }
 
         [Fact]
@@ -195,7 +230,21 @@ namespace ESniper.Tests
             // Launch without upload.
             Assert.Contains("data-cmd=\"START\"", Pagina("/es/tiro/LanzaPuestoSDB/" + id + "/db"));
             Assert.Equal(1, Entorno.Entero(Entorno.Web, "SELECT count(*) FROM mensajes WHERE origen = 2"));
-            Pagina("/es/tiro/deletepuesto/1/" + id);
+        }
+
+        [Fact]
+        public void MessageEndpointsQueueAndHandOutMessages()
+        {
+            int id = NuevoPuesto("seis");
+            Post("/tiro/sendmessage/" + id, "comando", "START", "mensaje", "-1");
+            Assert.Equal("-1", Entorno.Sql(Entorno.Web, "SELECT mensaje FROM mensajes WHERE origen = 0 AND id_puesto = @p0 AND comando = 'START'", id));
+            Post("/tiro/sendsrvmessage/" + id, "comando", "launch", "mensaje", id.ToString());
+            Assert.Equal(id.ToString(), Entorno.Sql(Entorno.Web, "SELECT mensaje FROM mensajes WHERE origen = 2"));
+
+            Entorno.Sql(Entorno.Web, "INSERT INTO mensajes(origen, id_puesto, comando, mensaje) VALUES (1, @p0, '', 'VIEWBMP:x|1.JPG'), (1, @p0, '', '0')", id);
+            Assert.Equal("[{\"comando\":\"\",\"mensaje\":\"VIEWBMP:x|1.JPG\"},{\"comando\":\"\",\"mensaje\":\"0\"},{\"comando\":\"end\",\"mensaje\":\"\"}]", Pagina("/tiro/getmessages/" + id));
+            // Each message is handed out once.
+            Assert.Equal("[{\"comando\":\"end\",\"mensaje\":\"\"}]", Pagina("/tiro/getmessages/" + id));
         }
     }
 }
