@@ -77,7 +77,6 @@ namespace ESniper.Tests
             Enviar("ARMA", "3");
             Enviar("DISTANCIA", "4");
             Enviar("VIENTO", "5");
-            Respuestas(0);
             Enviar("TTIRO", "7");
             // The card's two values.
             Assert.Equal(new[] { "|9", "|8" }, Respuestas(2));

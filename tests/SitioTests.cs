@@ -4,9 +4,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Net.Http;
-using System.Net.Sockets;
 using System.Text;
-using System.Threading;
 using Xunit;
 
 namespace ESniper.Tests
@@ -23,7 +21,6 @@ namespace ESniper.Tests
         public Sitio()
         {
             Directory.CreateDirectory(Path.Combine(Camaras, "webcam1"));
-            Entorno.CrearBasesDeDatos();
             ProcessStartInfo psi = new ProcessStartInfo("bash", Path.Combine(Entorno.Sitio, "run-site.sh")) { UseShellExecute = false };
             psi.EnvironmentVariables["SITE_PORT"] = Puerto.ToString();
             psi.EnvironmentVariables["FASTCGI_PORT"] = (Puerto + 1).ToString();
