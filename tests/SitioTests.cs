@@ -16,6 +16,7 @@ namespace ESniper.Tests
     {
         internal const int Puerto = 8089;
         internal static readonly string Camaras = Path.Combine(Path.GetTempPath(), "sitio-camaras");
+        private static readonly string Ejecucion = Path.Combine(Path.GetTempPath(), "sitio-nginx");
         private readonly Process proceso;
 
         public Sitio()
@@ -25,6 +26,7 @@ namespace ESniper.Tests
             psi.EnvironmentVariables["SITE_PORT"] = Puerto.ToString();
             psi.EnvironmentVariables["FASTCGI_PORT"] = (Puerto + 1).ToString();
             psi.EnvironmentVariables["TOUCHLESS_CAMERAS"] = Camaras;
+            psi.EnvironmentVariables["SITE_RUN"] = Ejecucion;
             proceso = Process.Start(psi);
             Entorno.Esperar(() =>
             {
@@ -41,7 +43,7 @@ namespace ESniper.Tests
         public void Dispose()
         {
             // Once nginx stops, the script stops the FastCGI host.
-            Process.Start("kill", File.ReadAllText("/tmp/esniper-site-" + Puerto + "/nginx.pid").Trim()).WaitForExit();
+            Process.Start("kill", File.ReadAllText(Path.Combine(Ejecucion, "nginx.pid")).Trim()).WaitForExit();
             proceso.WaitForExit(10000);
         }
     }
