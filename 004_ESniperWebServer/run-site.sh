@@ -6,7 +6,7 @@ set -eu
 site=$(cd "$(dirname "$0")" && pwd)
 port=${SITE_PORT:-8080}
 fcgi=${FASTCGI_PORT:-9000}
-run=${SITE_RUN:-/tmp/esniper-site-$port}
+run=${SITE_RUN:-${TMPDIR:-/tmp}/esniper-site-$port}
 mkdir -p "$run"
 cat > "$run/nginx.conf" <<CONF
 daemon off;
