@@ -55,14 +55,21 @@ internal sealed class ConsoleSession : IESniperAppWeb
     }
 
     /// <summary>
-    /// A new connection to the site's AppDB, read from the web.config of the folder above the
-    /// console's folder; the provider is the one its providerName names.
+    /// The AppDB entry of the web.config of the folder above the console's folder, read once.
     /// </summary>
-    internal static DbConnection ConexionWeb()
+    private static readonly Lazy<XmlElement> m_xAppDB = new Lazy<XmlElement>(() =>
     {
         XmlDocument doc = new XmlDocument();
         doc.Load(Path.Combine(Path.GetDirectoryName(CarpetaConsola), "web.config"));
-        XmlElement appdb = (XmlElement)doc.SelectSingleNode("/configuration/connectionStrings/add[@name='AppDB']");
+        return (XmlElement)doc.SelectSingleNode("/configuration/connectionStrings/add[@name='AppDB']");
+    });
+
+    /// <summary>
+    /// A new connection to the site's AppDB; the provider is the one its providerName names.
+    /// </summary>
+    internal static DbConnection ConexionWeb()
+    {
+        XmlElement appdb = m_xAppDB.Value;
         DbConnection conexion = DbProviderFactories.GetFactory(appdb.GetAttribute("providerName")).CreateConnection();
         conexion.ConnectionString = appdb.GetAttribute("connectionString");
         return conexion;
