@@ -36,11 +36,11 @@ namespace ESniper.Tests
             Imagen(Color.Blue).Save(Path.Combine(imagenes, "2.jpg"), ImageFormat.Jpeg);
             ProcessStartInfo psi = new ProcessStartInfo("mono", Path.Combine(Entorno.Raiz, "stubs", "IPCamera", "bin", "Debug", "net48", "IPCamera.exe") + " " + Puerto + " " + imagenes + " admin clave")
             {
-                UseShellExecute = false,
                 RedirectStandardOutput = true,
             };
-            camara = Process.Start(psi);
-            camara.StandardOutput.ReadLine();
+            camara = Entorno.Iniciar(psi);
+            // Its first line once it listens.
+            Assert.True(camara.StandardOutput.ReadLine() != null, Entorno.Salida(camara));
 
             conexion.Open();
             new CgiIPCamera().RegisterModel(conexion);
@@ -77,12 +77,12 @@ namespace ESniper.Tests
             return cliente.DownloadString("http://127.0.0.1:" + Puerto + "/get_camera_params.cgi");
         }
 
-        private static List<Color> Capturar(CgiIPCamera cam)
+        private List<Color> Capturar(CgiIPCamera cam)
         {
             List<Color> vistas = new List<Color>();
             cam.OnNewImage += bm => { lock (vistas) vistas.Add(bm.GetPixel(320, 240)); };
             cam.Start();
-            Entorno.Esperar(() => { lock (vistas) return vistas.Count >= 3; });
+            Assert.True(Entorno.Esperar(() => { lock (vistas) return vistas.Count >= 3; }), Entorno.Salida(camara));
             cam.Close();
             return vistas;
         }

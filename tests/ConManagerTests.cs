@@ -36,12 +36,11 @@ namespace ESniper.Tests
             ProcessStartInfo psi = new ProcessStartInfo("mono", "ConManagerDriver.exe \"" + string.Join("\" \"", pasos) + "\"")
             {
                 WorkingDirectory = carpeta,
-                UseShellExecute = false,
                 RedirectStandardOutput = true,
             };
-            Process p = Process.Start(psi);
+            Process p = Entorno.Iniciar(psi);
             string salida = p.StandardOutput.ReadToEnd();
-            Assert.True(p.WaitForExit(90000));
+            Assert.True(p.WaitForExit(90000) && p.ExitCode == 0, Entorno.Salida(p));
             return salida;
         }
 

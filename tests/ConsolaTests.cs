@@ -44,9 +44,9 @@ namespace ESniper.Tests
         /// <summary>
         /// Waits for the station's answers and reads them all.
         /// </summary>
-        private static List<string> Respuestas(int cuantas)
+        private List<string> Respuestas(int cuantas)
         {
-            Entorno.Esperar(() => Entorno.Entero(Entorno.Web, "SELECT count(*) FROM mensajes WHERE origen = 1") >= cuantas);
+            Assert.True(Entorno.Esperar(() => Entorno.Entero(Entorno.Web, "SELECT count(*) FROM mensajes WHERE origen = 1") >= cuantas), Entorno.Salida(consola));
             List<string> lista = new List<string>();
             using (MySqlConnection cn = new MySqlConnection(Entorno.Web))
             {
@@ -95,14 +95,14 @@ namespace ESniper.Tests
             // The day's record is written; the query of the previous shots is a hidden string, so
             // capture stops there.
             DateTime hoy = DateTime.Today;
-            Assert.True(Entorno.Esperar(() => Entorno.Entero(Entorno.Puesto, "SELECT count(*) FROM Mapeo_Valido WHERE X = @p0 AND Y = @p1 AND Z = @p2", hoy.Day, hoy.Month, hoy.Year) == 1));
+            Assert.True(Entorno.Esperar(() => Entorno.Entero(Entorno.Puesto, "SELECT count(*) FROM Mapeo_Valido WHERE X = @p0 AND Y = @p1 AND Z = @p2", hoy.Day, hoy.Month, hoy.Year) == 1), Entorno.Salida(consola));
         }
 
         [Fact]
         public void ExitEndsTheConsole()
         {
             Enviar("EXIT", "");
-            Assert.True(consola.WaitForExit(20000));
+            Assert.True(consola.WaitForExit(20000), Entorno.Salida(consola));
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Runtime.CompilerServices;
+using System.Text;
 using System.Threading;
 using MySql.Data.MySqlClient;
 using Xunit;
@@ -90,15 +92,51 @@ namespace ESniper.Tests
             ProcessStartInfo psi = new ProcessStartInfo("mono", ("E-SniperConsola.exe " + argumentos).Trim())
             {
                 WorkingDirectory = Consola,
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
             };
             psi.EnvironmentVariables["MONO_IOMAP"] = "all";
             psi.EnvironmentVariables["TOUCHLESS_CAMERAS"] = camaras ?? string.Empty;
+            // The console prints the errors it swallows to stdout.
+            return Iniciar(psi, true);
+        }
+
+        private static readonly ConditionalWeakTable<Process, Tuple<StringBuilder, CountdownEvent>> salidas = new ConditionalWeakTable<Process, Tuple<StringBuilder, CountdownEvent>>();
+
+        /// <summary>
+        /// Starts a program and keeps what it writes to stderr, and to stdout with todo (else the
+        /// test reads stdout itself, if it redirects it), for the failures of the test.
+        /// </summary>
+        internal static Process Iniciar(ProcessStartInfo psi, bool todo = false)
+        {
+            psi.UseShellExecute = false;
+            psi.RedirectStandardError = true;
+            psi.RedirectStandardOutput |= todo;
+            Tuple<StringBuilder, CountdownEvent> salida = Tuple.Create(new StringBuilder(), new CountdownEvent(todo ? 2 : 1));
+            DataReceivedEventHandler guardar = (s, e) =>
+            {
+                if (e.Data == null) salida.Item2.Signal();
+                else lock (salida.Item1) salida.Item1.AppendLine(e.Data);
+            };
             Process p = Process.Start(psi);
-            p.OutputDataReceived += (s, e) => { };
-            p.BeginOutputReadLine();
+            salidas.Add(p, salida);
+            p.ErrorDataReceived += guardar;
+            p.BeginErrorReadLine();
+            if (todo)
+            {
+                p.OutputDataReceived += guardar;
+                p.BeginOutputReadLine();
+            }
             return p;
+        }
+
+        /// <summary>
+        /// What the program has written so far, all of it once it has ended, for a failure message.
+        /// </summary>
+        internal static string Salida(Process p)
+        {
+            Tuple<StringBuilder, CountdownEvent> salida;
+            salidas.TryGetValue(p, out salida);
+            if (p.HasExited) salida.Item2.Wait(5000);
+            lock (salida.Item1) return p.StartInfo.FileName + " " + p.StartInfo.Arguments + (p.HasExited ? " ended with " + p.ExitCode : "") + ":\n" + salida.Item1;
         }
 
         internal static void Parar(Process p)

@@ -22,17 +22,17 @@ namespace ESniper.Tests
         public Sitio()
         {
             Directory.CreateDirectory(Path.Combine(Camaras, "webcam1"));
-            ProcessStartInfo psi = new ProcessStartInfo("bash", Path.Combine(Entorno.Sitio, "run-site.sh")) { UseShellExecute = false };
+            ProcessStartInfo psi = new ProcessStartInfo("bash", Path.Combine(Entorno.Sitio, "run-site.sh"));
             psi.EnvironmentVariables["SITE_PORT"] = Puerto.ToString();
             psi.EnvironmentVariables["FASTCGI_PORT"] = (Puerto + 1).ToString();
             psi.EnvironmentVariables["TOUCHLESS_CAMERAS"] = Camaras;
             psi.EnvironmentVariables["SITE_RUN"] = Ejecucion;
-            proceso = Process.Start(psi);
-            Entorno.Esperar(() =>
+            proceso = Entorno.Iniciar(psi, true);
+            Assert.True(Entorno.Esperar(() =>
             {
                 try { return new HttpClient().GetAsync(Url("/")).Result.IsSuccessStatusCode; }
                 catch { return false; }
-            }, 60);
+            }, 60), Entorno.Salida(proceso));
         }
 
         internal static string Url(string ruta)
