@@ -82,7 +82,7 @@ namespace ESniper.Tests
             List<Color> vistas = new List<Color>();
             cam.OnNewImage += bm => { lock (vistas) vistas.Add(bm.GetPixel(320, 240)); };
             cam.Start();
-            Assert.True(Entorno.Esperar(() => { lock (vistas) return vistas.Count >= 3; }), Entorno.Salida(camara));
+            Entorno.Esperar(camara, () => { lock (vistas) return vistas.Count >= 3; });
             cam.Close();
             return vistas;
         }

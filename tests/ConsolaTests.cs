@@ -46,7 +46,7 @@ namespace ESniper.Tests
         /// </summary>
         private List<string> Respuestas(int cuantas)
         {
-            Assert.True(Entorno.Esperar(() => Entorno.Entero(Entorno.Web, "SELECT count(*) FROM mensajes WHERE origen = 1") >= cuantas), Entorno.Salida(consola));
+            Entorno.Esperar(consola, () => Entorno.Entero(Entorno.Web, "SELECT count(*) FROM mensajes WHERE origen = 1") >= cuantas);
             List<string> lista = new List<string>();
             using (MySqlConnection cn = new MySqlConnection(Entorno.Web))
             {
@@ -95,7 +95,7 @@ namespace ESniper.Tests
             // The day's record is written; the query of the previous shots is a hidden string, so
             // capture stops there.
             DateTime hoy = DateTime.Today;
-            Assert.True(Entorno.Esperar(() => Entorno.Entero(Entorno.Puesto, "SELECT count(*) FROM Mapeo_Valido WHERE X = @p0 AND Y = @p1 AND Z = @p2", hoy.Day, hoy.Month, hoy.Year) == 1), Entorno.Salida(consola));
+            Entorno.Esperar(consola, () => Entorno.Entero(Entorno.Puesto, "SELECT count(*) FROM Mapeo_Valido WHERE X = @p0 AND Y = @p1 AND Z = @p2", hoy.Day, hoy.Month, hoy.Year) == 1);
         }
 
         [Fact]

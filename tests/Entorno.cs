@@ -85,6 +85,18 @@ namespace ESniper.Tests
         }
 
         /// <summary>
+        /// Waits as above for what a program that the test runs does; a failure shows what the
+        /// program wrote.
+        /// </summary>
+        internal static void Esperar(Process p, Func<bool> condicion, int segundos = 20)
+        {
+            if (!Esperar(condicion, segundos))
+            {
+                Assert.Fail(Salida(p));
+            }
+        }
+
+        /// <summary>
         /// The console as the README starts it, from the site's Consola folder.
         /// </summary>
         internal static Process Lanzar(string argumentos, string camaras = null)

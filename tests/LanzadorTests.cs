@@ -28,7 +28,7 @@ namespace ESniper.Tests
             {
                 Entorno.Sql(Entorno.Web, "INSERT INTO mensajes(origen, id_puesto, comando, mensaje) VALUES (2, 1, 'addon', '1')");
                 // The model is registered before the launcher's .config is saved.
-                Assert.True(Entorno.Esperar(() => File.ReadAllText(config).Contains("<assembly name=\"FenlaRex.Camera.dll\" active=\"True\" />")), Entorno.Salida(lanzador));
+                Entorno.Esperar(lanzador, () => File.ReadAllText(config).Contains("<assembly name=\"FenlaRex.Camera.dll\" active=\"True\" />"));
                 Assert.Equal(6, Entorno.Entero(Entorno.Web, "SELECT count(*) FROM parametros_modelo"));
                 Assert.Equal(1, Entorno.Entero(Entorno.Web, "SELECT count(*) FROM modelos_camara WHERE nombre = 'FenlaRex IP Camera'"));
                 Assert.True(File.Exists(addon));
@@ -36,10 +36,10 @@ namespace ESniper.Tests
                 Entorno.Sql(Entorno.Web, "INSERT INTO mensajes(origen, id_puesto, comando, mensaje) VALUES (2, 2, 'launch', '2')");
                 Entorno.Sql(Entorno.Web, "INSERT INTO mensajes(origen, id_puesto, comando, mensaje) VALUES (0, 2, 'START', '-1')");
                 // The station's console answers.
-                Assert.True(Entorno.Esperar(() => Entorno.Entero(Entorno.Web, "SELECT count(*) FROM mensajes WHERE origen = 1 AND mensaje = '0'") == 1, 40), Entorno.Salida(lanzador));
+                Entorno.Esperar(lanzador, () => Entorno.Entero(Entorno.Web, "SELECT count(*) FROM mensajes WHERE origen = 1 AND mensaje = '0'") == 1, 40);
                 Assert.Equal(0, Entorno.Entero(Entorno.Web, "SELECT count(*) FROM mensajes WHERE origen = 2"));
                 Entorno.Sql(Entorno.Web, "INSERT INTO mensajes(origen, id_puesto, comando, mensaje) VALUES (0, 2, 'EXIT', '')");
-                Assert.True(Entorno.Esperar(() => Entorno.Entero(Entorno.Web, "SELECT count(*) FROM mensajes WHERE origen = 0") == 0), Entorno.Salida(lanzador));
+                Entorno.Esperar(lanzador, () => Entorno.Entero(Entorno.Web, "SELECT count(*) FROM mensajes WHERE origen = 0") == 0);
             }
             finally
             {

@@ -28,11 +28,11 @@ namespace ESniper.Tests
             psi.EnvironmentVariables["TOUCHLESS_CAMERAS"] = Camaras;
             psi.EnvironmentVariables["SITE_RUN"] = Ejecucion;
             proceso = Entorno.Iniciar(psi, true);
-            Assert.True(Entorno.Esperar(() =>
+            Entorno.Esperar(proceso, () =>
             {
                 try { return new HttpClient().GetAsync(Url("/")).Result.IsSuccessStatusCode; }
                 catch { return false; }
-            }, 60), Entorno.Salida(proceso));
+            }, 60);
         }
 
         internal static string Url(string ruta)
