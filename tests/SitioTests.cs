@@ -175,10 +175,18 @@ namespace ESniper.Tests
         [Fact]
         public void ChangePasswordOpensTheAdminPageWithTheNewOne()
         {
+            // A station may not change it.
+            int id = NuevoPuesto("uno");
+            Login("uno");
+            Assert.Equal(HttpStatusCode.Forbidden, Post("/es/tiro/chgpwd/" + id + "/pwd", "password", "mia").StatusCode);
+            Assert.Null(Login("mia"));
+
             Login("admin");
             Post("/es/tiro/chgpwd/1/pwd", "password", "nueva");
+            // Again in the same sign-in.
+            Post("/es/tiro/chgpwd/1/pwd", "password", "otra");
             Assert.Null(Login("admin"));
-            Assert.Equal("/es/tiro/admin/1", Login("nueva"));
+            Assert.Equal("/es/tiro/admin/1", Login("otra"));
         }
 
         [Fact]
@@ -217,6 +225,12 @@ namespace ESniper.Tests
         public void ShooterUploadsAndDownloadsTheStationDatabase()
         {
             int id = NuevoPuesto("cinco");
+            // With one file missing the station is not launched.
+            MultipartFormDataContent uno = new MultipartFormDataContent();
+            uno.Add(new ByteArrayContent(Encoding.ASCII.GetBytes("datos")), "file1", "DbESniperPort.mdf");
+            Assert.NotEqual(HttpStatusCode.OK, cliente.PostAsync(Sitio.Url("/es/tiro/UploadDB/" + id + "/db"), uno).Result.StatusCode);
+            Assert.Equal(0, Entorno.Entero(Entorno.Web, "SELECT count(*) FROM mensajes WHERE origen = 2"));
+
             MultipartFormDataContent datos = new MultipartFormDataContent();
             datos.Add(new ByteArrayContent(Encoding.ASCII.GetBytes("datos")), "file1", "DbESniperPort.mdf");
             datos.Add(new ByteArrayContent(Encoding.ASCII.GetBytes("diario")), "file2", "DbESniperPort_log.ldf");

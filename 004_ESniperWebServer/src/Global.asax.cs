@@ -61,41 +61,46 @@ namespace E_SniperWebServer
             // With no shared connection the result holds only the terminating "end" entry.
             if (m_cConexion != null)
             {
-                DbCommand cmdsel = m_cConexion.CreateCommand();
-                if (puesto == -1)
-                {
-                    cmdsel.CommandText = "select id_puesto from esniperweb.puestos where admin = 1";
-                    // If no admin row exists, ExecuteScalar yields null and Convert.ToInt32 gives
-                    // 0, so station 0 is queried.
-                    puesto = Convert.ToInt32(cmdsel.ExecuteScalar());
-                }
-                List<string> BorradoNecesario = new List<string>();
-                cmdsel.CommandText = "select * from esniperweb.mensajes where origen = 1 and id_puesto = " + puesto.ToString() + " order by id_mensaje";
-                // The lock covers only the read; the deletes below run outside it.
+                // The lock covers the admin lookup, the read and the deletes, so no other request
+                // uses the shared connection meanwhile and each message is handed out once.
                 m_sMensajes.WaitOne();
-                DbDataReader reader = null;
                 try
                 {
-                    reader = cmdsel.ExecuteReader();
-                    while (reader.Read())
+                    DbCommand cmdsel = m_cConexion.CreateCommand();
+                    if (puesto == -1)
                     {
-                        lista.Add(new MensajeModel { comando = reader["comando"].ToString(), mensaje = reader["mensaje"].ToString() });
-                        BorradoNecesario.Add(reader["id_mensaje"].ToString());
+                        cmdsel.CommandText = "select id_puesto from esniperweb.puestos where admin = 1";
+                        // If no admin row exists, ExecuteScalar yields null and Convert.ToInt32 gives
+                        // 0, so station 0 is queried.
+                        puesto = Convert.ToInt32(cmdsel.ExecuteScalar());
+                    }
+                    List<string> BorradoNecesario = new List<string>();
+                    cmdsel.CommandText = "select * from esniperweb.mensajes where origen = 1 and id_puesto = " + puesto.ToString() + " order by id_mensaje";
+                    DbDataReader reader = null;
+                    try
+                    {
+                        reader = cmdsel.ExecuteReader();
+                        while (reader.Read())
+                        {
+                            lista.Add(new MensajeModel { comando = reader["comando"].ToString(), mensaje = reader["mensaje"].ToString() });
+                            BorradoNecesario.Add(reader["id_mensaje"].ToString());
+                        }
+                    }
+                    finally
+                    {
+                        if (reader != null) reader.Close();
+                    }
+                    // Deletion is done after the reader is closed because the connection cannot run
+                    // another command while a reader is open on it.
+                    foreach (string id in BorradoNecesario)
+                    {
+                        cmdsel.CommandText = "delete from esniperweb.mensajes where id_mensaje = " + id;
+                        cmdsel.ExecuteNonQuery();
                     }
                 }
                 finally
                 {
                     m_sMensajes.Release();
-                    // If ExecuteReader throws, reader is still null here and Close raises a
-                    // NullReferenceException that hides the original error.
-                    reader.Close();
-                }
-                // Deletion is done after the reader is closed because the connection cannot run
-                // another command while a reader is open on it.
-                foreach (string id in BorradoNecesario)
-                {
-                    cmdsel.CommandText = "delete from esniperweb.mensajes where id_mensaje = " + id;
-                    cmdsel.ExecuteNonQuery();
                 }
             }
             // Every result ends with an "end" command, even when empty, so the client can tell
@@ -191,8 +196,10 @@ namespace E_SniperWebServer
             }
             finally
             {
+                // The reader is closed before the lock is released, so no other request finds it
+                // open on the shared connection.
+                if (reader != null) reader.Close();
                 m_sMensajes.Release();
-                reader.Close();
             }
             return null;
         }

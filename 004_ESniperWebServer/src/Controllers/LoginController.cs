@@ -26,9 +26,9 @@ namespace E_SniperWebServer.Controllers
                 // Non-persistent cookie, so the sign-in lasts only for the browser session.
                 FormsAuthentication.SetAuthCookie(puesto.nombre, false);
                 // The language comes from the form and becomes the first URL path segment;
-                // escaping keeps a slash or other reserved character from adding segments. A null
-                // language yields an empty segment.
-                string languageSegment = Uri.EscapeDataString(language ?? String.Empty);
+                // escaping keeps a slash or other reserved character from adding segments. A missing
+                // language takes the form's first choice, so the path never starts with "//".
+                string languageSegment = Uri.EscapeDataString(String.IsNullOrEmpty(language) ? "es" : language);
                 if (puesto.admin)
                 {
                     return Redirect("/" + languageSegment + "/tiro/admin/" + puesto.puesto);

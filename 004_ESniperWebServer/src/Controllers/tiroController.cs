@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Web;
 using System.Web.Mvc;
+using System.Web.Security;
 
 namespace E_SniperWebServer.Controllers
 {
@@ -38,7 +39,15 @@ namespace E_SniperWebServer.Controllers
         [HttpPost]
         public EmptyResult chgpwd(string password)
         {
+            // Only the admin, signed in under the admin password, may change it.
+            PuestoModel usuario = MvcApplication.GetPuesto(User.Identity.Name);
+            if (usuario == null || !usuario.admin)
+            {
+                throw new HttpException(403, "Forbidden");
+            }
             MvcApplication.ChgPwdAdmin(password);
+            // The sign-in follows the new password, so the admin can change it again.
+            FormsAuthentication.SetAuthCookie(password, false);
             return new EmptyResult();
         }
 
@@ -142,8 +151,14 @@ namespace E_SniperWebServer.Controllers
             PuestoModel puestoDb = new PuestoModel(Int32.Parse(puesto), connection);
             puestoDb.parametros.idioma = language;
             connection.Open();
-            puestoDb.parametros.Update(connection);
-            connection.Close();
+            try
+            {
+                puestoDb.parametros.Update(connection);
+            }
+            finally
+            {
+                connection.Close();
+            }
             MvcApplication.LimpiaMensajesPuesto(puesto);
             ListaParametrosTiroModel parameters = new ListaParametrosTiroModel(puestoDb);
 
@@ -287,7 +302,9 @@ namespace E_SniperWebServer.Controllers
                     file2.SaveAs(RutaEnCarpeta(carpeta, Path.GetFileName(file2.FileName)));
                     break;
                 }
-                catch
+                // A file in use is tried again; a missing file, a rejected path or a third failure
+                // stops the upload before the station is launched.
+                catch (IOException) when (i < 2)
                 {
                     Thread.Sleep(1000);
                 }
@@ -307,8 +324,14 @@ namespace E_SniperWebServer.Controllers
             PuestoModel puestoDb = new PuestoModel(Int32.Parse(puesto), connection);
             puestoDb.parametros.idioma = language;
             connection.Open();
-            puestoDb.parametros.Update(connection);
-            connection.Close();
+            try
+            {
+                puestoDb.parametros.Update(connection);
+            }
+            finally
+            {
+                connection.Close();
+            }
             ListaParametrosTiroModel parameters = new ListaParametrosTiroModel(puestoDb);
 
             return View("tirador", parameters);
