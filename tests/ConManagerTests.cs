@@ -48,7 +48,8 @@ namespace ESniper.Tests
         public void MySqlEntryIsShownTestedAndWritten()
         {
             string mysql = "<add name=\"AppDB\" providerName=\"MySql.Data.MySqlClient\" connectionString=\"server=127.0.0.1;User Id=esniper;password=esniper;database=esniperweb\" />";
-            string salida = Ventana(mysql, "dump", "TxtUsuario=", "dump", "TxtUsuario=esniper", "TxtPwd=mal", "BProbar", "TxtPwd=esniper", "BProbar");
+            // A clear element and a comment beside the entry are passed over.
+            string salida = Ventana("<clear /><!-- AppDB -->" + mysql, "dump", "TxtUsuario=", "dump", "TxtUsuario=esniper", "TxtPwd=mal", "BProbar", "TxtPwd=esniper", "BProbar");
             Assert.Contains("RBMySQL=True\nTxtServidor=127.0.0.1\nCBWindows=False False\nTxtUsuario=esniper\nTxtPwd=esniper\nBProbar=True\nBAceptar=True", salida);
             // With no user, neither test nor accept.
             Assert.Contains("TxtUsuario=\nTxtPwd=esniper\nBProbar=False\nBAceptar=False", salida);

@@ -82,11 +82,13 @@ namespace ConManager
                 {
                     // The keys server, User Id and password must match the ones LeerConexion reads
                     // for the non-SqlClient case.
-                    string Conn = string.Format("database=esniperweb;" +
-                                    "password={0};server={1};User Id={2}",
-                                     TxtPwd.Text, TxtServidor.Text,
-                                     TxtUsuario.Text);
-                    return Conn;
+                    // The builder quotes a value holding a semicolon, an equals sign or a quote.
+                    var Conn = new DbConnectionStringBuilder();
+                    Conn["database"] = "esniperweb";
+                    Conn["password"] = TxtPwd.Text;
+                    Conn["server"] = TxtServidor.Text;
+                    Conn["User Id"] = TxtUsuario.Text;
+                    return Conn.ConnectionString;
                 }
             }
         }
@@ -95,13 +97,13 @@ namespace ConManager
         {
             // The tool expects to sit in a Consola subfolder of the site, so C:\site\Consola
             // becomes C:\site, where web.config is read.
-            var Path2Config = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath).Replace("\\Consola", "");
+            var Path2Config = System.Text.RegularExpressions.Regex.Replace(System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), @"\\Consola$", "");
             var ConfigDoc = new XmlDocument();
             ConfigDoc.Load(System.IO.Path.Combine(Path2Config, "web.config"));
             foreach (XmlElement X in ConfigDoc.GetElementsByTagName("connectionStrings"))
             {
-                // Every child must be an element with a name attribute, or this loop throws.
-                foreach (XmlElement Y in X.ChildNodes)
+                // Only the add entries are read; a clear element or a comment is passed over.
+                foreach (XmlElement Y in X.GetElementsByTagName("add"))
                 {
                     if (Y.Attributes["name"].Value == "AppDB")
                     {
@@ -243,7 +245,7 @@ namespace ConManager
 
         private void BAceptar_Click(object sender, EventArgs e)
         {
-            var Path2Config = System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath).Replace("\\Consola", "");
+            var Path2Config = System.Text.RegularExpressions.Regex.Replace(System.IO.Path.GetDirectoryName(System.Windows.Forms.Application.ExecutablePath), @"\\Consola$", "");
             var ConfigDoc = new XmlDocument();
             ConfigDoc.Load(System.IO.Path.Combine(Path2Config, "web.config"));
             // Only the first connectionStrings element is used. RemoveAll drops all of its entries
