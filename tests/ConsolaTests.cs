@@ -99,6 +99,18 @@ namespace ESniper.Tests
         }
 
         [Fact]
+        public void AlignmentToggledOffClearsTheTarget()
+        {
+            Enviar("START", "-1");
+            Respuestas(5);
+            // The toggle's command is a hidden string and reads empty. Switching on stops at the
+            // target centres, which framing has not set; switching off clears the target.
+            Enviar("OPTIONS", "");
+            Enviar("OPTIONS", "");
+            Assert.Equal(new[] { "F", "", "" }, Respuestas(3));
+        }
+
+        [Fact]
         public void ExitEndsTheConsole()
         {
             Enviar("EXIT", "");

@@ -25,6 +25,12 @@ namespace ESniper.Tests
         {
             StandardTarget estandar = new StandardTarget();
             Assert.Equal(new[] { new Point(317, 242) }, estandar.CentrosDianas(Encuadre()));
+            // The framing solver when the first or the second equation has no x term:
+            // x + y = 3, y + z = 5, x + z = 4 in two orders.
+            Vector3D v = Vector3D.SolveLinearSystem(new Vector3D(0, 1, 1), new Vector3D(1, 0, 1), new Vector3D(1, 1, 0), 5, 4, 3);
+            Assert.Equal(new[] { 1.0, 2.0, 3.0 }, new[] { v.X(), v.Y(), v.Z() });
+            v = Vector3D.SolveLinearSystem(new Vector3D(1, 1, 0), new Vector3D(0, 1, 1), new Vector3D(1, 0, 1), 3, 5, 4);
+            Assert.Equal(new[] { 1.0, 2.0, 3.0 }, new[] { v.X(), v.Y(), v.Z() });
             Assert.Equal(10, estandar.Puntuacion(new PointF(0, 0), 0));
             // Rings of 70/9 mm: 20 mm is 2.57 rings out.
             Assert.Equal(7, estandar.Puntuacion(new PointF(12, 16), 0));
@@ -32,6 +38,9 @@ namespace ESniper.Tests
             Assert.Equal(10, estandar.Puntuacion(new PointF(3, 4), 5));
             Assert.Equal(-1, estandar.Puntuacion(new PointF(80, 0), 0));
             Assert.Equal("7 puntos", estandar.Indicacion(new PointF(12, 16), 0));
+            // A shot whose edge covers the centre scores 10, not more.
+            Assert.Equal(10, new FineTarget().Puntuacion(new PointF(0, 0), 20));
+            Assert.Equal(10, new AdjustableRadiusTarget().Puntuacion(new PointF(0, 0), 20));
 
             CompactTarget compacta = new CompactTarget();
             Assert.Equal(10, compacta.Puntuacion(new PointF(5, 0), 0));
@@ -56,6 +65,10 @@ namespace ESniper.Tests
             Assert.Equal(6, centros.Length);
             Assert.Equal(10, multi.Puntuacion(new PointF(2, 0), 0));
             Assert.Equal(-1, multi.Puntuacion(new PointF(40, 0), 0));
+            // Only whole targets fit: 210 mm of page over 46.5 mm targets is 4.52 rows.
+            multi.MedidasPapel = new Size(1169, 854);
+            multi.DianasV = 9;
+            Assert.Equal(4, multi.DianasV);
         }
 
         [Fact]
@@ -146,6 +159,10 @@ namespace ESniper.Tests
                 // A shot on the add-on's blind area is not valid.
                 Assert.False(addon.DisparoValido(new PointF(-45, -45), 1));
                 Assert.True(addon.DisparoValido(new PointF(0, 0), 1));
+                // 240 mm of page over 90 mm targets is 2.67 rows: two fit.
+                addon.MedidasPapel = new Size(1169, 972);
+                addon.DianasV = 9;
+                Assert.Equal(2, addon.DianasV);
 
                 Assert.IsType<GridTarget2>(DianaBase.CargarDiana(-1));
             }

@@ -183,7 +183,11 @@ public sealed class AdjustableRadiusTarget : DianaBase
         var distance = Math.Round(Math.Sqrt(punto.X * punto.X + punto.Y * punto.Y), precision) - (double)error_medio;
         var ringWidth = m_nRadio / 10f;
         // At radius 90 the ring width is 9: a distance of 40 with error 4 gives 10 - round(4) = 6;
-        // distances at or below error score 10 or more.
+        // distances at or below error score 10.
+        if (distance <= 0)
+        {
+            return 10;
+        }
         var score = 10 - (int)Math.Round(distance / (double)ringWidth, precisionp);
         if (score <= 0)
         {

@@ -316,9 +316,11 @@ public sealed class FineTarget : DianaBase
 	{
 		double rimpacto = Math.Round(Math.Sqrt((double)(posicion.X * posicion.X + posicion.Y * posicion.Y)), precision) - r;
 		
-		// This target uses ten rings of a tenth of the radius each, and has no separate bullseye
-		// check: rimpacto 0 gives 10 and a negative rimpacto can give more than 10.
+		// This target uses ten rings of a tenth of the radius each; like the other targets, a hit
+		// whose edge reaches the centre (rimpacto <= 0) scores 10.
 		float roja = m_nRadio/10.0f;
+		if (rimpacto <= 0)
+			return 10;
 		
 		// Example with m_nRadio 70: rimpacto 20 divided by 7 gives 2.86, rounds to 3, score 7.
 		int pu = 10 - (int)Math.Round(rimpacto/roja, precisionp);

@@ -963,8 +963,9 @@ public sealed class Vector3D
         arrayCramer[3, 2] = indep3;
         double demonominadorAct = arrayCramer[0, 2];
         double demonominadorPrev = arrayCramer[0, 1];
-        // Elimination is skipped when either leading coefficient is zero, so the pivot is left as
-        // it is.
+        // A zero pivot with a non-zero coefficient below it swaps the two equations, which leaves
+        // nothing to eliminate; elimination runs only when both coefficients are non-zero.
+        IntercambiaSiPivoteCero(arrayCramer, 1, 2, 0);
         if (demonominadorAct != 0 && demonominadorPrev != 0)
         {
             for (int i = 0; i < 4; i++)
@@ -981,6 +982,7 @@ public sealed class Vector3D
 
         demonominadorAct = arrayCramer[0, 1];
         demonominadorPrev = arrayCramer[0, 0];
+        IntercambiaSiPivoteCero(arrayCramer, 0, 1, 0);
         if (demonominadorAct != 0 && demonominadorPrev != 0)
         {
             for (int i = 0; i < 4; i++)
@@ -997,6 +999,7 @@ public sealed class Vector3D
 
         demonominadorAct = arrayCramer[1, 2];
         demonominadorPrev = arrayCramer[1, 1];
+        IntercambiaSiPivoteCero(arrayCramer, 1, 2, 1);
         if (demonominadorAct != 0 && demonominadorPrev != 0)
         {
             for (int i = 0; i < 4; i++)
@@ -1042,6 +1045,22 @@ public sealed class Vector3D
         }
 
         return resultado;
+    }
+
+    /// <summary>
+    /// Swaps equations (columns) a and b when a's coefficient in row fila is zero and b's is not.
+    /// </summary>
+    private static void IntercambiaSiPivoteCero(double[,] m, int a, int b, int fila)
+    {
+        if (m[fila, a] == 0 && m[fila, b] != 0)
+        {
+            for (int i = 0; i < 4; i++)
+            {
+                double t = m[i, a];
+                m[i, a] = m[i, b];
+                m[i, b] = t;
+            }
+        }
     }
 
     public double DistanceTo(Vector3D p)

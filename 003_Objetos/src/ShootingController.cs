@@ -689,13 +689,14 @@ internal sealed class ShootingController
                     // already replaced, so it must stay three rows behind this write.
                     px[i] = (absA << 16) + (absB << 8) + absC;
 
-                    // Scoring is centred three rows above the current row (c = i - 3 rows). Every
-                    // neighbour up to three rows below c has therefore already been turned into a
-                    // difference. The first six rows and the outer three columns are never scored,
-                    // and rows in the last three are never candidate centres.
-                    if (v2 >= 6 && v1 >= 3 && v1 < imageSize.Width - 3)
+                    // Scoring is centred three rows above and three columns left of the current
+                    // pixel (c = i - 3 rows - 3). Every neighbour up to three rows below and three
+                    // columns right of c, i itself at most, has therefore already been turned into
+                    // a difference. The first six rows and the outer three columns are never
+                    // scored, and rows in the last three are never candidate centres.
+                    if (v2 >= 6 && v1 >= 6)
                     {
-                        int c = i - 3 * imageSize.Width;
+                        int c = i - 3 * imageSize.Width - 3;
 
                         // Only pixels whose strongest channel difference reaches threshold + 15
                         // (40 by default) are scored as candidates.
@@ -740,7 +741,7 @@ internal sealed class ShootingController
                                 verdePunto = (px[c] & 0x00ff00) >> 8;
                                 azulPunto = (px[c] & 0x0000ff);
 
-                                pm.X = v1;
+                                pm.X = v1 - 3;
                                 // The scored pixel lies three rows above the loop row.
                                 pm.Y = v2 - 3;
                             }
@@ -1052,6 +1053,8 @@ internal sealed class ShootingController
         // File names cycle bmp1.JPG to bmp10.JPG, so the station can read one file while the next
         // is written.
         p.Save(Path.Combine(app.RutaTrabajo, "bmp" + snapshotIndex.ToString() + ".JPG"), System.Drawing.Imaging.ImageFormat.Jpeg);
+        g.Dispose();
+        p.Dispose();
 
         app.SendMessage(MessageKeys.jv(), "VIEWBMP:" + app.Puesto.ToString() + "|" + snapshotIndex.ToString() + ".JPG");
         snapshotIndex++;
@@ -1293,6 +1296,7 @@ internal sealed class ShootingController
                             // changes build up against one fixed reference.
                             if (refreshCounter != 0)
                             {
+                                referenceImage.Dispose();
                                 referenceImage = i;
                             }
                             refreshCounter++;
@@ -1341,6 +1345,14 @@ internal sealed class ShootingController
                         currentImage = null;
                         bufferImage = null;
 
+                    }
+                }
+                finally
+                {
+                    // The copy of the old reference is kept only when it became the reference.
+                    if (i != null && i != referenceImage)
+                    {
+                        i.Dispose();
                     }
                 }
             }
@@ -1478,9 +1490,11 @@ internal sealed class ShootingController
 
         g.FillRegion(b, rg);
         b.Dispose();
+        rg.Dispose();
         Pen pen = new Pen(Brushes.Black, 3);
         g.DrawPath(pen, p);
         pen.Dispose();
+        p.Dispose();
 
         Font ft = new Font(Labels.qc(-1902776916), 90.0f, GraphicsUnit.Pixel);
         string s = lastScore > 0 ? lastScore.ToString() : "-";
@@ -2038,7 +2052,7 @@ internal sealed class ShootingController
         DbConnection dc = app.Conexion;
         dcCom = dc.CreateCommand();
 
-        dcCom.CommandText = Labels.qc(-1902776955) + target.CodBlanco.ToString() + " AND CodIncidencia IS NULL ORDER BY dshot DESC";
+        dcCom.CommandText = Labels.qc(-1902776955) + target.CodBlanco.ToString() + " AND CodIncidencia IS NULL ORDER BY dshot";
         drR = dcCom.ExecuteReader();
         nShot = 0;
         totalScore = 0;
@@ -2051,6 +2065,7 @@ internal sealed class ShootingController
                 shotCount++;
                 if (alternateTargets)
                 {
+                    drR.Close();
                     return false;
                 }
 
@@ -2104,11 +2119,12 @@ internal sealed class ShootingController
                 startRequested = false;
                 finishRequested = false;
 
-                // All cells are already used (for example, after a resume), so the timer ends the
-                // session without opening the camera.
+                // All cells are already used (for example, after a resume), so the timer, started
+                // again, ends the session without opening the camera.
                 if (currentTarget > (target.DianasH * target.DianasV))
                 {
                     finishRequested = true;
+                    timer.Start();
                     return;
                 }
 
@@ -2429,6 +2445,7 @@ internal sealed class ShootingController
             lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.ih(), "F"));
             lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.ja(), MessageKeys.sh()));
             lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.jb(), MessageKeys.ia()));
+            app.SendMessageList(lsSalida);
 
             processingFrame = false;
 
@@ -2785,6 +2802,7 @@ internal sealed class ShootingController
             cm.ExecuteNonQuery();
 
             cm.CommandText = "INSERT INTO IMAGEN(ID, IMAGEN) VALUES(@ID,@BMP)";
+            cm.Parameters.AddWithValue("@BMP", File.ReadAllBytes(path));
 
             cm.ExecuteNonQuery();
 
@@ -2840,7 +2858,7 @@ internal sealed class ShootingController
     private void SendList(string key, string table, string idColumn, string textColumn, System.Data.SqlClient.SqlConnection cn)
     {
         // Each row is sent as "id|text" under the given key.
-        System.Data.SqlClient.SqlCommand cm = new System.Data.SqlClient.SqlCommand("SELECT * FROM " + table + " WHERE ORDEN=" + textColumn, cn);
+        System.Data.SqlClient.SqlCommand cm = new System.Data.SqlClient.SqlCommand("SELECT * FROM " + table + " ORDER BY ORDEN", cn);
         System.Data.SqlClient.SqlDataReader dr = cm.ExecuteReader();
         List<ParClaveValor<string, string>> ls = new List<ParClaveValor<string, string>>();
 
@@ -2854,14 +2872,14 @@ internal sealed class ShootingController
 
     private void SendVisibleList(string key, string table, string idColumn, string textColumn, System.Data.SqlClient.SqlConnection cn)
     {
-        System.Data.SqlClient.SqlCommand cm = new System.Data.SqlClient.SqlCommand("SELECT * FROM " + table + " WHERE ORDEN=" + textColumn, cn);
+        System.Data.SqlClient.SqlCommand cm = new System.Data.SqlClient.SqlCommand("SELECT * FROM " + table + " ORDER BY ORDEN", cn);
         System.Data.SqlClient.SqlDataReader dr = cm.ExecuteReader();
         List<ParClaveValor<string, string>> ls = new List<ParClaveValor<string, string>>();
 
         while (dr.Read())
         {
-            // The text is shown only when Visible is "F". Any other value shows "No visible".
-            string s = (dr["Visible"].ToString() == "F") ? dr[textColumn].ToString() : "No visible";
+            // A row whose Visible is "F" shows "No visible". Any other value shows its text.
+            string s = (dr["Visible"].ToString() != "F") ? dr[textColumn].ToString() : "No visible";
             ls.Add(new ParClaveValor<string, string>(key, Convert.ToInt32(dr[idColumn]) + "|" + s));
         }
         dr.Close();

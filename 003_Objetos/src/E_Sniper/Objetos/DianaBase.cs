@@ -298,9 +298,9 @@ namespace E_Sniper.Objetos
                 Size tmp;
                 MedidasPagina(out mx, out my, out tmp);
 
-                // Each target takes 2*(radius+0.5) mm. For example, a 190 mm height with radius 22
-                // gives 190/45 = 4.22, which rounds to 4 rows.
-                return Convert.ToInt32(my / (2 * (m_nRadio + 0.5f)));
+                // Each target takes 2*(radius+0.5) mm, and only whole targets fit. For example, a
+                // 203 mm height with radius 22 gives 203/45 = 4.51, which is 4 rows.
+                return (int)(my / (2 * (m_nRadio + 0.5f)));
             }
         }
         /// <summary>
@@ -315,7 +315,7 @@ namespace E_Sniper.Objetos
                 Size tmp;
                 MedidasPagina(out mx, out my, out tmp);
 
-                return Convert.ToInt32(mx / (2 * (m_nRadio + 0.5f)));
+                return (int)(mx / (2 * (m_nRadio + 0.5f)));
             }
         }
 
@@ -366,9 +366,8 @@ namespace E_Sniper.Objetos
             // 0, so an unknown target code looks up blanco 0.
             int blanco = Convert.ToInt32(cm.ExecuteScalar());
             cm.CommandText = "SELECT ObjetoExtension FROM blancos WHERE codBlanco=" + blanco.ToString();
-            // ToString() is called on the ExecuteScalar result directly, so a missing blancos row
-            // throws here before the empty check below is reached.
-            consulta = cm.ExecuteScalar().ToString();
+            // A missing blancos row gives null, which Convert.ToString turns into an empty name.
+            consulta = Convert.ToString(cm.ExecuteScalar());
 
 
             // Buscamos en todas las clases que existen heredadas de DianaBase
@@ -751,9 +750,9 @@ namespace E_Sniper.Objetos
                     tr = conexion.BeginTransaction();
                     cm.Transaction = tr;
 
-                    // This DELETE text is replaced before cm is ever executed, so existing rows
-                    // for this target are not removed here.
+                    // The target's earlier groups are removed before the new ones are stored.
                     cm.CommandText = "DELETE FROM agrupaciones WHERE codBlanco=" + codblanco.ToString();
+                    cm.ExecuteNonQuery();
                     foreach (PointCluster g in lp)
                     {
                         if (g.PointCount() > 0)

@@ -464,8 +464,9 @@ namespace E_Sniper.Objetos
                 Size tmp;
                 MedidasPagina(out mx, out my, out tmp);
 
-                // Unlike the base class there is no 0.5 mm gap, so targets touch.
-                return Convert.ToInt32(my / (2.0f * m_nRadio));
+                // Unlike the base class there is no 0.5 mm gap, so targets touch; only whole
+                // targets fit.
+                return (int)(my / (2.0f * m_nRadio));
             }
         }
         /// <summary>
@@ -480,7 +481,7 @@ namespace E_Sniper.Objetos
                 Size tmp;
                 MedidasPagina(out mx, out my, out tmp);
 
-                return Convert.ToInt32(mx / (2.0f * m_nRadio));
+                return (int)(mx / (2.0f * m_nRadio));
             }
         }
 
