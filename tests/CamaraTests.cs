@@ -154,6 +154,10 @@ namespace ESniper.Tests
             Assert.Equal("150", Entorno.Sql(Entorno.Web, "SELECT valor FROM parametros_camara WHERE UID = 5"));
             Assert.Equal("4", Entorno.Sql(Entorno.Web, "SELECT valor FROM parametros_camara WHERE UID = 4"));
             Assert.Equal("0", Entorno.Sql(Entorno.Web, "SELECT valor FROM parametros_camara WHERE UID = 6"));
+            // A close for the application's exit goes through.
+            FormClosingEventArgs salida = new FormClosingEventArgs(CloseReason.ApplicationExitCall, false);
+            typeof(Form).GetMethod("OnFormClosing", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(ventana, new object[] { salida });
+            Assert.False(salida.Cancel);
         }
     }
 }

@@ -427,9 +427,9 @@ namespace FenlaRex.Camera
 			catch
 			{
 			}
-			// Cancelling the close and hiding keeps the instance for reuse, so the settings are
-			// saved on every close.
-			e.Cancel = true;
+			// Cancelling the user's close and hiding keeps the instance for reuse, so the settings
+			// are saved on every close; an owner, application or system close goes through.
+			e.Cancel = e.CloseReason == CloseReason.UserClosing;
 			Hide();
 		}
 

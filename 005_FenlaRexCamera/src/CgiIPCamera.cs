@@ -258,9 +258,11 @@ namespace FenlaRex.Camera
                 req.Method = WebRequestMethods.Http.Get;
                 req.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(encoding.GetBytes(auth)));
                 WebResponse resp = req.GetResponse();
-                Stream stream = resp.GetResponseStream();
-                if (OnNewImage != null)
-                    OnNewImage(new Bitmap(stream));
+                // The image is read into memory so the response, and its connection, is released.
+                MemoryStream stream = new MemoryStream();
+                resp.GetResponseStream().CopyTo(stream);
+                resp.Close();
+                OnNewImage?.Invoke(new Bitmap(stream));
                 DateTime d2;
                 TimeSpan diff;
                 do
@@ -271,7 +273,10 @@ namespace FenlaRex.Camera
                 while (diff.TotalMilliseconds <= (int)interval);
                 }
                 catch
-                {}
+                {
+                    // An unreachable camera is tried again after the interval, not at once.
+                    Thread.Sleep((int)interval);
+                }
 			}
 		}
 
