@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Drawing;
 
 namespace E_Sniper.AddOns.Interfaces

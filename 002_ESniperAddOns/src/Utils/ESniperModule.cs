@@ -28,7 +28,7 @@ namespace E_Sniper.AddOns.Utils
         public override string ToString()
         {
             string resu="";
-            foreach (ESAssemblyName a in (ESAssemblyNameCollection)Description)
+            foreach (ESAssemblyName a in Description)
             {
                 if (a.Lang == Thread.CurrentThread.CurrentCulture.TwoLetterISOLanguageName)
                 {
