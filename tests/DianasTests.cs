@@ -164,7 +164,7 @@ namespace ESniper.Tests
                 addon.DianasV = 9;
                 Assert.Equal(2, addon.DianasV);
 
-                Assert.IsType<GridTarget2>(DianaBase.CargarDiana(-1));
+                Assert.IsType<FreeGridTarget>(DianaBase.CargarDiana(-1));
             }
         }
     }

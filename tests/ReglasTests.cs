@@ -115,19 +115,18 @@ namespace ESniper.Tests
             Assert.Equal(3, grupo.PointCount());
             Assert.Equal(4.0, grupo.MaxDistance());
             Assert.Equal(0.0, grupo.MinDistance());
-            // The square's side is the farthest pair; it is centred on that pair's midpoint, with
-            // the shot's Y in X.
-            Assert.Equal(new RectangleF(-2, 0, 4, 4), grupo.ComputeBounds(0));
+            // The square's side is the farthest pair; it is centred on that pair's midpoint.
+            Assert.Equal(new RectangleF(0, -2, 4, 4), grupo.ComputeBounds(0));
             Assert.Equal(RectangleF.Empty, new PointCluster(Disparo(3, 1, 0, 0)).ComputeBounds(0));
         }
 
         private static PlayerRecord Disparo(int tirador, int diana, float x, float y)
         {
             PlayerRecord d = new PlayerRecord();
-            d.PositionX(tirador);
-            d.PositionY(diana);
-            d.DeltaX(x);
-            d.DeltaY(y);
+            d.Tirador(tirador);
+            d.DShot(diana);
+            d.Horizontal(x);
+            d.Vertical(y);
             return d;
         }
     }

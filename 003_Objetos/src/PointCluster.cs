@@ -41,7 +41,7 @@ public sealed class LocalizedCategoryAttribute : CategoryAttribute
 public sealed class PointCluster
 {
 
-    private double drama;
+    private double dtotal;
     private double dmin;
     private double dmax;
     private int numPuntos;
@@ -52,7 +52,7 @@ public sealed class PointCluster
     public PointCluster()
     {
         dmax = 0;
-        drama = 0;
+        dtotal = 0;
         // Starts at infinity so the first sample always sets the minimum.
         dmin = double.PositiveInfinity;
         numPuntos = 0;
@@ -169,11 +169,11 @@ public sealed class PointCluster
 
     public double TotalDistance()
     {
-        return drama;
+        return dtotal;
     }
-    private void setDRama(double value)
+    private void setDTotal(double value)
     {
-        drama = value;
+        dtotal = value;
     }
 
     public int PointCount()
@@ -209,19 +209,19 @@ public sealed class PointCluster
         // together with AnchorX.
         if (AnchorX() == 0)
         {
-            setXAncla(ed.PositionX());
+            setXAncla(ed.Tirador());
             if (AnchorY() == 0)
             {
-                setYAncla(ed.PositionY());
+                setYAncla(ed.DShot());
             }
         }
 
         //Establece sólo con los mismos pares
-        if (ed.PositionX() == AnchorX()
-            && ed.PositionY() == AnchorY())
+        if (ed.Tirador() == AnchorX()
+            && ed.DShot() == AnchorY())
         {
             // Samples at another position are rejected and leave all statistics untouched.
-            double dist = Math.Sqrt((double)(ed.DeltaY() * ed.DeltaY()) + (double)(ed.DeltaX() * ed.DeltaX()));
+            double dist = Math.Sqrt((double)(ed.Horizontal() * ed.Horizontal()) + (double)(ed.Vertical() * ed.Vertical()));
             if (dist > MaxDistance())
             {
                 setDMax(dist);
@@ -232,11 +232,10 @@ public sealed class PointCluster
                 setDMin(dist);
             }
 
-            setDRama(TotalDistance() + dist);
+            setDTotal(TotalDistance() + dist);
             setNumPuntos(PointCount() + 1);
 
-            // The point is stored as (DeltaY, DeltaX), with Y in the X slot and X in the Y slot.
-            arrTotal.Add(new Vector3D(ed.DeltaY(), ed.DeltaX(), 0));
+            arrTotal.Add(new Vector3D(ed.Horizontal(), ed.Vertical(), 0));
             return true;
         }
 
@@ -348,27 +347,27 @@ public sealed class PlayerRecord
     {
 
         Id(Convert.ToInt32(reader["codId"]));
-        Group(Convert.ToInt32(reader["codCapa"]));
-        Rank(Convert.ToInt32(reader["codAnillo"]));
-        Health(Convert.ToInt32(reader["codAnilloAbs"]));
-        Armor(Convert.ToInt32(reader["codRayo"]));
-        Power(Convert.ToInt32(reader["codRayoAbs"]));
-        Agility(Convert.ToInt32(reader["numValido"]));
-        Stamina(Convert.ToInt32(reader["numDeleted"]));
-        Wisdom(Convert.ToInt32(reader["numMaloSig"]));
-        Luck(Convert.ToInt32(reader["numMaloTim"]));
-        PositionX(Convert.ToInt32(reader["numMaloAmb"]));
-        DeltaX(Convert.ToSingle(reader["signEstudiada"]));
-        PositionY(Convert.ToInt32(reader["nCapaEstudiada"]));
-        Tick(Convert.ToInt32(reader["nAnilloEstudiada"]));
-        DeltaY(Convert.ToSingle(reader["timEstudiada"]));
-        Energy(Convert.ToInt32(reader["nPuntoEstudiado"]));
-        Mana(Convert.ToInt32(reader["nRayoEstudiado"]));
-        Gold(Convert.ToInt32(reader["nValidosEstudiado"]));
-        Ratio(Convert.ToSingle(reader["distXEstudiada"]));
-        Kills(Convert.ToInt32(reader["uxEstudiada"]));
-        Deaths(Convert.ToInt32(reader["uyEstudiada"]));
-        Scale(Convert.ToSingle(reader["distYEstudiada"]));
+        Distancia(Convert.ToInt32(reader["codCapa"]));
+        Arma(Convert.ToInt32(reader["codAnillo"]));
+        Municion(Convert.ToInt32(reader["codAnilloAbs"]));
+        Propulsion(Convert.ToInt32(reader["codRayo"]));
+        Optica(Convert.ToInt32(reader["codRayoAbs"]));
+        Posicion(Convert.ToInt32(reader["numValido"]));
+        Viento(Convert.ToInt32(reader["numDeleted"]));
+        Temperatura(Convert.ToInt32(reader["numMaloSig"]));
+        Luz(Convert.ToInt32(reader["numMaloTim"]));
+        Tirador(Convert.ToInt32(reader["numMaloAmb"]));
+        Vertical(Convert.ToSingle(reader["signEstudiada"]));
+        DShot(Convert.ToInt32(reader["nCapaEstudiada"]));
+        CodBlanco(Convert.ToInt32(reader["nAnilloEstudiada"]));
+        Horizontal(Convert.ToSingle(reader["timEstudiada"]));
+        IdJornada(Convert.ToInt32(reader["nPuntoEstudiado"]));
+        Puntuacion(Convert.ToInt32(reader["nRayoEstudiado"]));
+        Modalidad(Convert.ToInt32(reader["nValidosEstudiado"]));
+        RadioDisparo(Convert.ToSingle(reader["distXEstudiada"]));
+        ColorTirador(Convert.ToInt32(reader["uxEstudiada"]));
+        Presion(Convert.ToInt32(reader["uyEstudiada"]));
+        Desvio(Convert.ToSingle(reader["distYEstudiada"]));
     }
 
     /// <summary>
@@ -402,27 +401,27 @@ public sealed class PlayerRecord
         + "uyEstudiada,"
         + "distYEstudiada"
         + ") Values ("
-        + Convert.ToString(Group()) + ","
-        + Convert.ToString(Rank()) + ","
-        + Convert.ToString(Health()) + ","
-        + Convert.ToString(Armor()) + ","
-        + Convert.ToString(Power()) + ","
-        + Convert.ToString(Agility()) + ","
-        + Convert.ToString(Stamina()) + ","
-        + Convert.ToString(Wisdom()) + ","
-        + Convert.ToString(Luck()) + ","
-        + Convert.ToString(PositionX()) + ","
-        + Convert.ToString(DeltaX().ToString().Replace(',', '.')) + ","
-        + Convert.ToString(PositionY()) + ","
-        + Convert.ToString(Tick()) + ","
-        + Convert.ToString(DeltaY().ToString().Replace(',', '.')) + ","
-        + Convert.ToString(Energy()) + ","
-        + Convert.ToString(Mana()) + ","
-        + Convert.ToString(Gold()) + ","
-        + Convert.ToString(Ratio().ToString().Replace(',', '.')) + ","
-        + Convert.ToString(Kills()) + ","
-        + Convert.ToString(Deaths()) + ","
-        + Convert.ToString(Scale().ToString().Replace(',', '.')) + ")";
+        + Convert.ToString(Distancia()) + ","
+        + Convert.ToString(Arma()) + ","
+        + Convert.ToString(Municion()) + ","
+        + Convert.ToString(Propulsion()) + ","
+        + Convert.ToString(Optica()) + ","
+        + Convert.ToString(Posicion()) + ","
+        + Convert.ToString(Viento()) + ","
+        + Convert.ToString(Temperatura()) + ","
+        + Convert.ToString(Luz()) + ","
+        + Convert.ToString(Tirador()) + ","
+        + Convert.ToString(Vertical().ToString().Replace(',', '.')) + ","
+        + Convert.ToString(DShot()) + ","
+        + Convert.ToString(CodBlanco()) + ","
+        + Convert.ToString(Horizontal().ToString().Replace(',', '.')) + ","
+        + Convert.ToString(IdJornada()) + ","
+        + Convert.ToString(Puntuacion()) + ","
+        + Convert.ToString(Modalidad()) + ","
+        + Convert.ToString(RadioDisparo().ToString().Replace(',', '.')) + ","
+        + Convert.ToString(ColorTirador()) + ","
+        + Convert.ToString(Presion()) + ","
+        + Convert.ToString(Desvio().ToString().Replace(',', '.')) + ")";
         cmd.ExecuteNonQuery();
     }
 
@@ -435,191 +434,191 @@ public sealed class PlayerRecord
         id = value;
     }
 
-    public int Group()
+    public int Distancia()
     {
         return capa;
     }
-    public void Group(int value)
+    public void Distancia(int value)
     {
         capa = value;
     }
 
-    public int Rank()
+    public int Arma()
     {
         return anillo;
     }
-    public void Rank(int value)
+    public void Arma(int value)
     {
         anillo = value;
     }
 
-    public int Health()
+    public int Municion()
     {
         return anilloAbs;
     }
-    public void Health(int value)
+    public void Municion(int value)
     {
         anilloAbs = value;
     }
 
-    public int Armor()
+    public int Propulsion()
     {
         return rayo;
     }
-    public void Armor(int value)
+    public void Propulsion(int value)
     {
         rayo = value;
     }
 
-    public int Power()
+    public int Optica()
     {
         return rayoAbs;
     }
-    public void Power(int value)
+    public void Optica(int value)
     {
         rayoAbs = value;
     }
 
-    public int Agility()
+    public int Posicion()
     {
         return numValido;
     }
-    public void Agility(int value)
+    public void Posicion(int value)
     {
         numValido = value;
     }
 
-    public int Stamina()
+    public int Viento()
     {
         return numDeleted;
     }
-    public void Stamina(int value)
+    public void Viento(int value)
     {
         numDeleted = value;
     }
 
-    public int Wisdom()
+    public int Temperatura()
     {
         return numMaloSig;
     }
-    public void Wisdom(int value)
+    public void Temperatura(int value)
     {
         numMaloSig = value;
     }
 
-    public int Luck()
+    public int Luz()
     {
         return numMaloTim;
     }
-    public void Luck(int value)
+    public void Luz(int value)
     {
         numMaloTim = value;
     }
 
-    public int PositionX()
+    public int Tirador()
     {
         return numMaloAmb;
     }
-    public void PositionX(int value)
+    public void Tirador(int value)
     {
         numMaloAmb = value;
     }
 
-    public float DeltaX()
+    public float Vertical()
     {
         return signEstudiada;
     }
-    public void DeltaX(float value)
+    public void Vertical(float value)
     {
         signEstudiada = value;
     }
 
-    public int PositionY()
+    public int DShot()
     {
         return nCapaEstudiada;
     }
-    public void PositionY(int value)
+    public void DShot(int value)
     {
         nCapaEstudiada = value;
     }
 
-    public int Tick()
+    public int CodBlanco()
     {
         return nAnilloEstudiada;
     }
-    public void Tick(int value)
+    public void CodBlanco(int value)
     {
         nAnilloEstudiada = value;
     }
 
-    public float DeltaY()
+    public float Horizontal()
     {
         return timEstudiada;
     }
-    public void DeltaY(float value)
+    public void Horizontal(float value)
     {
         timEstudiada = value;
     }
 
-    public int Energy()
+    public int IdJornada()
     {
         return nPuntoEstudiado;
     }
-    public void Energy(int value)
+    public void IdJornada(int value)
     {
         nPuntoEstudiado = value;
     }
 
-    public int Mana()
+    public int Puntuacion()
     {
         return nRayoEstudiado;
     }
-    public void Mana(int value)
+    public void Puntuacion(int value)
     {
         nRayoEstudiado = value;
     }
 
-    public int Gold()
+    public int Modalidad()
     {
         return nValidosEstudiado;
     }
-    public void Gold(int value)
+    public void Modalidad(int value)
     {
         nValidosEstudiado = value;
     }
 
-    public float Ratio()
+    public float RadioDisparo()
     {
         return distXEstudiada;
     }
-    public void Ratio(float value)
+    public void RadioDisparo(float value)
     {
         distXEstudiada = value;
     }
 
-    public int Kills()
+    public int ColorTirador()
     {
         return uxEstudiada;
     }
-    public void Kills(int value)
+    public void ColorTirador(int value)
     {
         uxEstudiada = value;
     }
 
-    public int Deaths()
+    public int Presion()
     {
         return uyEstudiada;
     }
-    public void Deaths(int value)
+    public void Presion(int value)
     {
         uyEstudiada = value;
     }
 
-    public float Scale()
+    public float Desvio()
     {
         return distYEstudiada;
     }
-    public void Scale(float value)
+    public void Desvio(float value)
     {
         distYEstudiada = value;
     }
@@ -654,13 +653,13 @@ public sealed class LocalizedDisplayNameAttribute : DisplayNameAttribute
 
 public sealed class MatchRecord
 {
-    private int total;
-    private int wins;
-    private int losses;
-    private int draws;
-    private int streak;
-    private int bonus;
-    private int penalty;
+    private int id;
+    private int dia;
+    private int mes;
+    private int anio;
+    private int trimestre;
+    private int cuatrimestre;
+    private int semestre;
 
     public MatchRecord()
     {
@@ -669,13 +668,13 @@ public sealed class MatchRecord
     public MatchRecord(System.Data.Common.DbDataReader reader)
     {
 
-        Total(Convert.ToInt32(reader["nPuntoEstudiado"]));
-        Wins(Convert.ToInt32(reader["posx"]));
-        Losses(Convert.ToInt32(reader["posy"]));
-        Draws(Convert.ToInt32(reader["posz"]));
-        Streak(Convert.ToInt32(reader["fItCapa"]));
-        Bonus(Convert.ToInt32(reader["fItIde"]));
-        Penalty(Convert.ToInt32(reader["fItAux"]));
+        Id(Convert.ToInt32(reader["nPuntoEstudiado"]));
+        Dia(Convert.ToInt32(reader["posx"]));
+        Mes(Convert.ToInt32(reader["posy"]));
+        Anio(Convert.ToInt32(reader["posz"]));
+        Trimestre(Convert.ToInt32(reader["fItCapa"]));
+        Cuatrimestre(Convert.ToInt32(reader["fItIde"]));
+        Semestre(Convert.ToInt32(reader["fItAux"]));
     }
 
     public void Save(System.Data.Common.DbConnection conBDD, System.Data.Common.DbTransaction transaccion)
@@ -690,29 +689,29 @@ public sealed class MatchRecord
         + "IdComb,"
         + "Aux"
         + ") Values ("
-        + Convert.ToString(Wins()) + ","
-        + Convert.ToString(Losses()) + ","
-        + Convert.ToString(Draws()) + ","
-        + Convert.ToString(Streak()) + ","
-        + Convert.ToString(Bonus()) + ","
-        + Convert.ToString(Penalty()) + ")";
+        + Convert.ToString(Dia()) + ","
+        + Convert.ToString(Mes()) + ","
+        + Convert.ToString(Anio()) + ","
+        + Convert.ToString(Trimestre()) + ","
+        + Convert.ToString(Cuatrimestre()) + ","
+        + Convert.ToString(Semestre()) + ")";
         cmd.ExecuteNonQuery();
-        // After inserting, Total is set to the ID found for the same X, Y and Z.
-        Total(CountMatching(Wins(), Losses(), Draws(), conBDD, transaccion));
+        // After inserting, Id is set to the ID found for the same X, Y and Z.
+        Id(FindId(Dia(), Mes(), Anio(), conBDD, transaccion));
     }
 
     /// <summary>
     /// Returns the ID of the first row matching the coordinates, or 0 when there is none or the
     /// query fails.
     /// </summary>
-    public static int CountMatching(int x, int y, int capa, System.Data.Common.DbConnection conBDD, System.Data.Common.DbTransaction transaccion)
+    public static int FindId(int dia, int mes, int anio, System.Data.Common.DbConnection conBDD, System.Data.Common.DbTransaction transaccion)
     {
         System.Data.Common.DbCommand cmd = conBDD.CreateCommand();
         cmd.Transaction = transaccion;
         cmd.CommandText = "Select ID from Mapeo_Valido where "
-        + "X = " + x + " and "
-        + "Y = " + y + " and "
-        + "Z = " + capa;
+        + "X = " + dia + " and "
+        + "Y = " + mes + " and "
+        + "Z = " + anio;
         int ret;
         try
         {
@@ -726,67 +725,67 @@ public sealed class MatchRecord
         return ret;
     }
 
-    public int Total()
+    public int Id()
     {
-        return total;
+        return id;
     }
-    public void Total(int value)
+    public void Id(int value)
     {
-        total = value;
-    }
-
-    public int Wins()
-    {
-        return wins;
-    }
-    public void Wins(int value)
-    {
-        wins = value;
+        id = value;
     }
 
-    public int Losses()
+    public int Dia()
     {
-        return losses;
+        return dia;
     }
-    public void Losses(int value)
+    public void Dia(int value)
     {
-        losses = value;
-    }
-
-    public int Draws()
-    {
-        return draws;
-    }
-    public void Draws(int value)
-    {
-        draws = value;
+        dia = value;
     }
 
-    public int Streak()
+    public int Mes()
     {
-        return streak;
+        return mes;
     }
-    public void Streak(int value)
+    public void Mes(int value)
     {
-        streak = value;
-    }
-
-    public int Bonus()
-    {
-        return bonus;
-    }
-    public void Bonus(int value)
-    {
-        bonus = value;
+        mes = value;
     }
 
-    public int Penalty()
+    public int Anio()
     {
-        return penalty;
+        return anio;
     }
-    public void Penalty(int value)
+    public void Anio(int value)
     {
-        penalty = value;
+        anio = value;
+    }
+
+    public int Trimestre()
+    {
+        return trimestre;
+    }
+    public void Trimestre(int value)
+    {
+        trimestre = value;
+    }
+
+    public int Cuatrimestre()
+    {
+        return cuatrimestre;
+    }
+    public void Cuatrimestre(int value)
+    {
+        cuatrimestre = value;
+    }
+
+    public int Semestre()
+    {
+        return semestre;
+    }
+    public void Semestre(int value)
+    {
+        semestre = value;
     }
 
 }
@@ -1079,15 +1078,15 @@ public sealed class Vector3D
 public sealed class LayoutRecord
 {
     private int id;
-    private float width;
-    private float height;
-    private float depth;
-    private float radius;
-    private int columns;
-    private int rows;
-    private int layers;
-    private float opacity;
-    private float brightness;
+    private float distanciaMaxima;
+    private float distanciaMinima;
+    private float distanciaMedia;
+    private float radio;
+    private int codBlanco;
+    private int dShot;
+    private int tirador;
+    private float centroX;
+    private float centroY;
 
     public LayoutRecord()
     {
@@ -1097,15 +1096,15 @@ public sealed class LayoutRecord
     {
 
         Id(Convert.ToInt32(reader["ID_ValoresCamara"]));
-        Width(Convert.ToSingle(reader["maxThreshold"]));
-        Height(Convert.ToSingle(reader["openingThreashold"]));
-        Depth(Convert.ToSingle(reader["thresholdDif"]));
-        Radius(Convert.ToSingle(reader["srchMaxWindow"]));
-        Columns(Convert.ToInt32(reader["nAnilloEstudiada"]));
-        Rows(Convert.ToInt32(reader["nCapaEstudiada"]));
-        Layers(Convert.ToInt32(reader["numMaloAmb"]));
-        Opacity(Convert.ToSingle(reader["PixelPerPolygon"]));
-        Brightness(Convert.ToSingle(reader["PolygonReductionRate"]));
+        DistanciaMaxima(Convert.ToSingle(reader["maxThreshold"]));
+        DistanciaMinima(Convert.ToSingle(reader["openingThreashold"]));
+        DistanciaMedia(Convert.ToSingle(reader["thresholdDif"]));
+        Radio(Convert.ToSingle(reader["srchMaxWindow"]));
+        CodBlanco(Convert.ToInt32(reader["nAnilloEstudiada"]));
+        DShot(Convert.ToInt32(reader["nCapaEstudiada"]));
+        Tirador(Convert.ToInt32(reader["numMaloAmb"]));
+        CentroX(Convert.ToSingle(reader["PixelPerPolygon"]));
+        CentroY(Convert.ToSingle(reader["PolygonReductionRate"]));
     }
 
     /// <summary>
@@ -1126,15 +1125,15 @@ public sealed class LayoutRecord
         + "PixelPerPolygon,"
         + "PolygonReductionRate"
         + ") Values ("
-        + Convert.ToString(Width().ToString().Replace(',', '.')) + ","
-        + Convert.ToString(Height().ToString().Replace(',', '.')) + ","
-        + Convert.ToString(Depth().ToString().Replace(',', '.')) + ","
-        + Convert.ToString(Radius().ToString().Replace(',', '.')) + ","
-        + Convert.ToString(Columns()) + ","
-        + Convert.ToString(Rows()) + ","
-        + Convert.ToString(Layers()) + ","
-        + Convert.ToString(Opacity().ToString().Replace(',', '.')) + ","
-        + Convert.ToString(Brightness().ToString().Replace(',', '.')) + ")";
+        + Convert.ToString(DistanciaMaxima().ToString().Replace(',', '.')) + ","
+        + Convert.ToString(DistanciaMinima().ToString().Replace(',', '.')) + ","
+        + Convert.ToString(DistanciaMedia().ToString().Replace(',', '.')) + ","
+        + Convert.ToString(Radio().ToString().Replace(',', '.')) + ","
+        + Convert.ToString(CodBlanco()) + ","
+        + Convert.ToString(DShot()) + ","
+        + Convert.ToString(Tirador()) + ","
+        + Convert.ToString(CentroX().ToString().Replace(',', '.')) + ","
+        + Convert.ToString(CentroY().ToString().Replace(',', '.')) + ")";
         cmd.ExecuteNonQuery();
     }
 
@@ -1147,85 +1146,85 @@ public sealed class LayoutRecord
         id = value;
     }
 
-    public float Width()
+    public float DistanciaMaxima()
     {
-        return width;
+        return distanciaMaxima;
     }
-    public void Width(float value)
+    public void DistanciaMaxima(float value)
     {
-        width = value;
-    }
-
-    public float Height()
-    {
-        return height;
-    }
-    public void Height(float value)
-    {
-        height = value;
+        distanciaMaxima = value;
     }
 
-    public float Depth()
+    public float DistanciaMinima()
     {
-        return depth;
+        return distanciaMinima;
     }
-    public void Depth(float value)
+    public void DistanciaMinima(float value)
     {
-        depth = value;
-    }
-
-    public float Radius()
-    {
-        return radius;
-    }
-    public void Radius(float value)
-    {
-        radius = value;
+        distanciaMinima = value;
     }
 
-    public int Columns()
+    public float DistanciaMedia()
     {
-        return columns;
+        return distanciaMedia;
     }
-    public void Columns(int value)
+    public void DistanciaMedia(float value)
     {
-        columns = value;
-    }
-
-    public int Rows()
-    {
-        return rows;
-    }
-    public void Rows(int value)
-    {
-        rows = value;
+        distanciaMedia = value;
     }
 
-    public int Layers()
+    public float Radio()
     {
-        return layers;
+        return radio;
     }
-    public void Layers(int value)
+    public void Radio(float value)
     {
-        layers = value;
-    }
-
-    public float Opacity()
-    {
-        return opacity;
-    }
-    public void Opacity(float value)
-    {
-        opacity = value;
+        radio = value;
     }
 
-    public float Brightness()
+    public int CodBlanco()
     {
-        return brightness;
+        return codBlanco;
     }
-    public void Brightness(float value)
+    public void CodBlanco(int value)
     {
-        brightness = value;
+        codBlanco = value;
+    }
+
+    public int DShot()
+    {
+        return dShot;
+    }
+    public void DShot(int value)
+    {
+        dShot = value;
+    }
+
+    public int Tirador()
+    {
+        return tirador;
+    }
+    public void Tirador(int value)
+    {
+        tirador = value;
+    }
+
+    public float CentroX()
+    {
+        return centroX;
+    }
+    public void CentroX(float value)
+    {
+        centroX = value;
+    }
+
+    public float CentroY()
+    {
+        return centroY;
+    }
+    public void CentroY(float value)
+    {
+        centroY = value;
     }
 
 }

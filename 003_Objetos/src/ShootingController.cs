@@ -421,16 +421,16 @@ internal sealed class ShootingController
             {
                 // The "TB x N" grid text is shown only when the target has more than one cell. For
                 // example, TB 2 and N 3 give "2 x 3", while 1 x 1 gives nothing.
-                string ss2 = ((Convert.ToInt32(rs["TB"]) * Convert.ToInt32(rs["N"])) > 1) ? rs["TB"].ToString() + " x " + rs["N"].ToString() : string.Empty;
-                string ss3 = string.Empty;
+                string rejilla = ((Convert.ToInt32(rs["TB"]) * Convert.ToInt32(rs["N"])) > 1) ? rs["TB"].ToString() + " x " + rs["N"].ToString() : string.Empty;
+                string distancia = string.Empty;
 
                 int cls = Convert.ToInt32(rs["CodCls"]);
                 // Classes 4, 5, 6, 9, 10 and 13 are listed without the "0.0m " distance prefix.
                 if ((cls != 4) && (cls != 10) && (cls != 9) && (cls != 5) && (cls != 6) && (cls != 13))
-                    ss3 = (Convert.ToSingle(rs["TV"])).ToString("0.0") + "m ";
+                    distancia = (Convert.ToSingle(rs["TV"])).ToString("0.0") + "m ";
 
-                string ss1 = "Tiro libre";
-                string ss4 = (app.Idioma == "spa") ? "Tiro libre" : "Free Shot";
+                string modalidad = "Tiro libre";
+                string modalidadTexto = (app.Idioma == "spa") ? "Tiro libre" : "Free Shot";
                 // The target colour, stored as an ARGB int, selects the family name. An unknown
                 // colour or an empty colour keeps "Tiro libre" / "Free Shot".
                 if (rs["Color"].ToString() != string.Empty)
@@ -439,30 +439,30 @@ internal sealed class ShootingController
 
                     if (i == Color.FromArgb(128, 255, 255).ToArgb())
                     {
-                        ss1 = "Suizo";
-                        ss4 = (app.Idioma == "spa") ? "Suizo" : "Swiss";
+                        modalidad = "Suizo";
+                        modalidadTexto = (app.Idioma == "spa") ? "Suizo" : "Swiss";
 
                     }
                     else if (i == Color.FromArgb(255, 128, 0).ToArgb())
                     {
-                        ss1 = "Estándar";
-                        ss4 = (app.Idioma == "spa") ? "Estándar" : "Standard";
+                        modalidad = "Estándar";
+                        modalidadTexto = (app.Idioma == "spa") ? "Estándar" : "Standard";
                     }
                     else if (i == Color.FromArgb(128, 255, 0).ToArgb())
                     {
-                        ss1 = "AEPC";
-                        ss4 = (app.Idioma == "spa") ? "AEPC" : "AEPC";
+                        modalidad = "AEPC";
+                        modalidadTexto = (app.Idioma == "spa") ? "AEPC" : "AEPC";
                     }
                     else if (i == Color.FromArgb(0, 0, 0).ToArgb())
                     {
-                        ss1 = "Duelo";
-                        ss4 = (app.Idioma == "spa") ? "Duelo" : "Duel";
+                        modalidad = "Duelo";
+                        modalidadTexto = (app.Idioma == "spa") ? "Duelo" : "Duel";
                     }
                 }
 
                 lista.Add(new ParClaveValor<ParClaveValor<int, string>, string>(
-                    new ParClaveValor<int, string>(Convert.ToInt32(rs["Codigo"]), ss1),
-                    rs["Codigo"].ToString() + "|" + ss3 + ss2 + "(" + rs[Labels.qc(-1902779704)].ToString() + Labels.qc(-1902779687) + ss4 + ")"));
+                    new ParClaveValor<int, string>(Convert.ToInt32(rs["Codigo"]), modalidad),
+                    rs["Codigo"].ToString() + "|" + distancia + rejilla + "(" + rs[Labels.qc(-1902779704)].ToString() + Labels.qc(-1902779687) + modalidadTexto + ")"));
 
             }
             rs.Close();
@@ -512,43 +512,31 @@ internal sealed class ShootingController
         // FindImpact and FindAlignmentImpacts. The patterns from InitializePatterns are matched
         // against that string, so adding, removing or reordering a rule changes which impacts are
         // accepted.
-        ThresholdRule sc1 = new ThresholdRule(0.27, "JUECES");
-        rules.Add(sc1);
+        rules.Add(new ThresholdRule(0.27, "JUECES"));
 
-        RangeCondition sc2 = new RangeCondition(0.27, 0.4, "JUECES");
-        rules.Add(sc2);
+        rules.Add(new RangeCondition(0.27, 0.4, "JUECES"));
 
-        RangeCondition sc3 = new RangeCondition(0.4, 3.5, "JUECES");
-        rules.Add(sc3);
+        rules.Add(new RangeCondition(0.4, 3.5, "JUECES"));
 
-        RangeCondition sc4 = new RangeCondition(3.5, 8.0, "JUECES");
-        rules.Add(sc4);
+        rules.Add(new RangeCondition(3.5, 8.0, "JUECES"));
 
-        ThresholdCondition sc5 = new ThresholdCondition(8.0, "JUECES");
-        rules.Add(sc5);
+        rules.Add(new ThresholdCondition(8.0, "JUECES"));
 
         // With the default threshold of 25 this is 40. SetThresholdLevel later replaces it with
         // threshold + 15.
-        ThresholdCondition sc6 = new ThresholdCondition(50 - threshold + 15, "TAMAÑO");
-        rules.Add(sc6);
+        rules.Add(new ThresholdCondition(50 - threshold + 15, "TAMAÑO"));
 
-        ThresholdRule sc7 = new ThresholdRule(0.2, "ARMAS");
-        rules.Add(sc7);
+        rules.Add(new ThresholdRule(0.2, "ARMAS"));
 
-        RangeCondition sc8 = new RangeCondition(0.2, 0.4, "ARMAS");
-        rules.Add(sc8);
+        rules.Add(new RangeCondition(0.2, 0.4, "ARMAS"));
 
-        RangeCondition sc9 = new RangeCondition(0.4, 2.5, "ARMAS");
-        rules.Add(sc9);
+        rules.Add(new RangeCondition(0.4, 2.5, "ARMAS"));
 
-        RangeCondition sc10 = new RangeCondition(2.5, 4, "ARMAS");
-        rules.Add(sc10);
+        rules.Add(new RangeCondition(2.5, 4, "ARMAS"));
 
-        ThresholdCondition sc11 = new ThresholdCondition(4, "ARMAS");
-        rules.Add(sc11);
+        rules.Add(new ThresholdCondition(4, "ARMAS"));
 
-        ThresholdCondition sc12 = new ThresholdCondition(0.3, Labels.qc(-1902779874));
-        rules.Add(sc12);
+        rules.Add(new ThresholdCondition(0.3, Labels.qc(-1902779874)));
     }
     /// <summary>
     /// Calcula la superficie de un impacto a partir de un punto
@@ -1131,8 +1119,7 @@ internal sealed class ShootingController
                     {
                         bool badp = false;
                         System.Drawing.PointF pp = target.DistanciaPuntosProyectada(impact.Centro, new System.Drawing.PointF(targetCenters[currentTarget - 1].X, targetCenters[currentTarget - 1].Y));
-                        badp = false;
-                        Color f41c = shooterColor;
+                        Color outline = shooterColor;
                         // The deviation check is on only while maxDeviation > 0. A shot this far
                         // or farther from the target centre is marked black and is not stored or
                         // scored.
@@ -1142,48 +1129,47 @@ internal sealed class ShootingController
                             badp = distance >= maxDeviation;
                             if (badp)
                             {
-                                f41c = Color.Black;
+                                outline = Color.Black;
                             }
                         }
-                        Rectangle recu = impact.rect;
-                        marks.Add(new ImpactMark(recu, f41c));
+                        marks.Add(new ImpactMark(impact.rect, outline));
                         if (!badp)
                         {
                             app.SendMessage(MessageKeys.ka(), MessageKeys.ko());
-                            PlayerRecord oAz = new PlayerRecord();
+                            PlayerRecord disparo = new PlayerRecord();
 
-                            oAz.Rank(shotData.Arma.Clave()); // ARMA
-                            oAz.Group(shotData.Distancia.Clave()); // DISTANCIA
-                            oAz.Luck(shotData.Luz.Clave()); // LUZ
-                            oAz.Health(shotData.Municion.Clave()); // MUNICION
-                            oAz.Power(shotData.Optica.Clave()); // OPTICA
-                            oAz.Agility(shotData.Posicion.Clave()); // POSICION
-                            oAz.Armor(shotData.Propulsion.Clave()); // PROPULSION
-                            oAz.Wisdom(shotData.Temperatura.Clave()); // TEMPERATURA
-                            oAz.PositionX(shotData.Tirador.Clave()); // TIRADOR
-                            oAz.Stamina(shotData.Viento.Clave()); // VIENTO
-                            oAz.Tick(shotData.Diana.Clave().Clave()); // CODBLANCO
-                            oAz.Gold(shotData.Modalidad.Clave()); // MODALIDAD
-                            oAz.Deaths(shotData.Presion.Clave()); // PRESION
+                            disparo.Arma(shotData.Arma.Clave()); // ARMA
+                            disparo.Distancia(shotData.Distancia.Clave()); // DISTANCIA
+                            disparo.Luz(shotData.Luz.Clave()); // LUZ
+                            disparo.Municion(shotData.Municion.Clave()); // MUNICION
+                            disparo.Optica(shotData.Optica.Clave()); // OPTICA
+                            disparo.Posicion(shotData.Posicion.Clave()); // POSICION
+                            disparo.Propulsion(shotData.Propulsion.Clave()); // PROPULSION
+                            disparo.Temperatura(shotData.Temperatura.Clave()); // TEMPERATURA
+                            disparo.Tirador(shotData.Tirador.Clave()); // TIRADOR
+                            disparo.Viento(shotData.Viento.Clave()); // VIENTO
+                            disparo.CodBlanco(shotData.Diana.Clave().Clave()); // CODBLANCO
+                            disparo.Modalidad(shotData.Modalidad.Clave()); // MODALIDAD
+                            disparo.Presion(shotData.Presion.Clave()); // PRESION
 
                             // The target cell number, 1-based, is stored with the shot.
-                            oAz.PositionY((int)currentTarget); // DSHOT
-                            oAz.Energy(tableCode);
-                            oAz.DeltaY(pp.X);
-                            oAz.DeltaX(pp.Y);
-                            oAz.Scale((float)Math.Round(Math.Sqrt(pp.X * pp.X + pp.Y * pp.Y), 10));
-                            oAz.Mana(target.Puntuacion(pp, tolerance));
-                            oAz.Ratio(tolerance);
-                            oAz.Kills(shooterColor.ToArgb()); // COLOR
+                            disparo.DShot((int)currentTarget); // DSHOT
+                            disparo.IdJornada(tableCode);
+                            disparo.Horizontal(pp.X);
+                            disparo.Vertical(pp.Y);
+                            disparo.Desvio((float)Math.Round(Math.Sqrt(pp.X * pp.X + pp.Y * pp.Y), 10));
+                            disparo.Puntuacion(target.Puntuacion(pp, tolerance));
+                            disparo.RadioDisparo(tolerance);
+                            disparo.ColorTirador(shooterColor.ToArgb()); // COLOR
 
-                            lastScore = oAz.Mana();
+                            lastScore = disparo.Puntuacion();
                             // Only positive scores are added to the running total.
                             if (lastScore > 0)
                             {
                                 totalScore = totalScore + lastScore;
                             }
 
-                            oAz.Save(app.Conexion, null);
+                            disparo.Save(app.Conexion, null);
 
                             shotCount++;
                             // Starts the pause. FindImpact is skipped until it ends.
@@ -1962,22 +1948,22 @@ internal sealed class ShootingController
             app.Conexion.Open();
 
         // One match record per calendar day. A new one is created when none exists for today.
-        tableCode = MatchRecord.CountMatching(d, m, a, app.Conexion, null);
+        tableCode = MatchRecord.FindId(d, m, a, app.Conexion, null);
 
         if (tableCode == 0)
         {
-            MatchRecord o_bc = new MatchRecord();
-            o_bc.Wins(d);
-            o_bc.Losses(m);
-            o_bc.Draws(a);
+            MatchRecord jornada = new MatchRecord();
+            jornada.Dia(d);
+            jornada.Mes(m);
+            jornada.Anio(a);
             // Derived from the month: (m - 1) / 3, / 4 and / 6, plus one. May gives 2, 2 and 1.
-            o_bc.Streak((1 + (m - 1) / 3));
-            o_bc.Bonus((1 + (m - 1) / 4));
-            o_bc.Penalty((1 + (m - 1) / 6));
+            jornada.Trimestre((1 + (m - 1) / 3));
+            jornada.Cuatrimestre((1 + (m - 1) / 4));
+            jornada.Semestre((1 + (m - 1) / 6));
 
-            o_bc.Save(app.Conexion, null);
+            jornada.Save(app.Conexion, null);
 
-            tableCode = o_bc.Total();
+            tableCode = jornada.Id();
         }
 
         totalScore = 0;
@@ -2047,7 +2033,7 @@ internal sealed class ShootingController
         DbCommand dcCom;
         DbDataReader drR;
         int nShot;
-        PlayerRecord o_az;
+        PlayerRecord disparo;
 
         DbConnection dc = app.Conexion;
         dcCom = dc.CreateCommand();
@@ -2060,7 +2046,7 @@ internal sealed class ShootingController
         {
             while (drR.Read())
             {
-                o_az = new PlayerRecord(drR);
+                disparo = new PlayerRecord(drR);
 
                 shotCount++;
                 if (alternateTargets)
@@ -2069,22 +2055,22 @@ internal sealed class ShootingController
                     return false;
                 }
 
-                if (o_az.Mana() > 0)
-                    totalScore = totalScore + o_az.Mana();
+                if (disparo.Puntuacion() > 0)
+                    totalScore = totalScore + disparo.Puntuacion();
 
                 if (nShot == 0)
                 {
-                    nShot = o_az.PositionY();
+                    nShot = disparo.DShot();
                 }
 
                 // A new DShot value starts a new cell. The current row counts as that cell's first
                 // shot, hence shotsPerTarget - 1.
-                if (nShot != o_az.PositionY())
+                if (nShot != disparo.DShot())
                 {
                     shotsRemaining = shotsPerTarget - 1;
                     currentTarget++;
                     lastTarget++;
-                    nShot = o_az.PositionY();
+                    nShot = disparo.DShot();
                 }
                 else
                 {

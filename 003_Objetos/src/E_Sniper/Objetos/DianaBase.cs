@@ -349,7 +349,7 @@ namespace E_Sniper.Objetos
         {
             if (codigo == -1)
             {
-                return new GridTarget2();
+                return new FreeGridTarget();
             }
 
 
@@ -758,27 +758,27 @@ namespace E_Sniper.Objetos
                         if (g.PointCount() > 0)
                         {
                             da = new LayoutRecord();
-                            da.Layers(g.AnchorX());
-                            da.Rows(g.AnchorY());
-                            da.Width((float)g.MaxDistance());
-                            da.Height((float)g.MinDistance());
-                            da.Depth((float)g.TotalDistance() / g.PointCount());
-                            da.Columns(codblanco);
+                            da.Tirador(g.AnchorX());
+                            da.DShot(g.AnchorY());
+                            da.DistanciaMaxima((float)g.MaxDistance());
+                            da.DistanciaMinima((float)g.MinDistance());
+                            da.DistanciaMedia((float)g.TotalDistance() / g.PointCount());
+                            da.CodBlanco(codblanco);
                             RectangleF encaje = g.ComputeBounds(sigma);
                             // An empty bounding box stores zero centre and radius instead of
                             // values derived from it.
                             if (encaje == RectangleF.Empty)
                             {
-                                da.Opacity(0f);
-                                da.Brightness(0f);
-                                da.Radius(0f);
+                                da.CentroX(0f);
+                                da.CentroY(0f);
+                                da.Radio(0f);
                             }
                             else
                             {
-                                da.Opacity((encaje.Left + encaje.Right) / 2);
-                                da.Brightness((encaje.Top + encaje.Bottom) / 2);
+                                da.CentroX((encaje.Left + encaje.Right) / 2);
+                                da.CentroY((encaje.Top + encaje.Bottom) / 2);
                                 // The stored radius is the larger side of the box.
-                                da.Radius(Math.Max(encaje.Width, encaje.Height));
+                                da.Radio(Math.Max(encaje.Width, encaje.Height));
                             }
                             da.Save(conexion, tr);
 

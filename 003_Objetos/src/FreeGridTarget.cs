@@ -7,9 +7,9 @@ using E_Sniper.Objetos;
 /// Grid layout of 36 points on a 6 by 6 lattice inside a 160-unit framing square.
 /// </summary>
 [OrderedText(16, "ADJ")]
-public sealed class GridTarget2 : DianaBase
+public sealed class FreeGridTarget : DianaBase
 {
-    public GridTarget2()
+    public FreeGridTarget()
     {
         m_nRadio = 80f;
     }
