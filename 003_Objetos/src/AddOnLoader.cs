@@ -27,8 +27,8 @@ public sealed class AddOnLoader
     {
         // The plug-in path is resolved against the executable folder, so a relative name cannot
         // load an assembly from outside that folder.
-        Assembly ass = System.Reflection.Assembly.LoadFile(rutaDentro(System.IO.Path.GetDirectoryName(Application.ExecutablePath), ruta));
-        foreach (Type t in ass.GetExportedTypes())
+        Assembly ensamblado = System.Reflection.Assembly.LoadFile(rutaDentro(System.IO.Path.GetDirectoryName(Application.ExecutablePath), ruta));
+        foreach (Type t in ensamblado.GetExportedTypes())
         {
             // Only exported types implementing IESniperConsoleCamera are loaded; each must have a
             // public parameterless constructor or GetConstructor returns null and the call throws.
@@ -148,15 +148,15 @@ public sealed class AddOnLoader
                                         lang = atributo4.Value;
                                     }
                                 }
-                                ESAssemblyName depend = new ESAssemblyName();
-                                depend.Lang = lang;
-                                depend.Name = nodo4.InnerText;
-                                description.Add(depend);
+                                ESAssemblyName nombreIdioma = new ESAssemblyName();
+                                nombreIdioma.Lang = lang;
+                                nombreIdioma.Name = nodo4.InnerText;
+                                description.Add(nombreIdioma);
                             }
                         }
                     }
                 }
-                bool todasCondiciones = true;
+                bool esNuevo = true;
                 if (
                     config.Modules == null
                     )
@@ -169,11 +169,11 @@ public sealed class AddOnLoader
                     if (string.Compare(container.Assembly.Name, name, true) == 0)
                     {
                         container.Assembly.Active = true;
-                        todasCondiciones = false;
+                        esNuevo = false;
                         break;
                     }
                 }
-                if (todasCondiciones)
+                if (esNuevo)
                 {
                     ESniperModule container = new ESniperModule();
                     container.Assembly = new ModuleAssembly { Name = name, Active = true };

@@ -147,8 +147,8 @@ public sealed class AdjustableRadiusTarget : DianaBase
             int pageHeight, pageWidth;
             Size margin;
             MedidasPagina(out pageWidth, out pageHeight, out margin);
-            areaWidth = (float)pageWidth;
-            areaHeight = (float)pageHeight;
+            areaWidth = pageWidth;
+            areaHeight = pageHeight;
             left = margin.Width + (areaWidth - 2f * m_nRadio) / 2f;
             top = margin.Height + (areaHeight - 2f * m_nRadio) / 2f;
             m_pEncuadre.Add(new Vector3D(left, top, 0d));
@@ -180,7 +180,7 @@ public sealed class AdjustableRadiusTarget : DianaBase
     /// </summary>
     public override int Puntuacion(PointF punto, float error_medio)
     {
-        var distance = Math.Round(Math.Sqrt(punto.X * punto.X + punto.Y * punto.Y), precision) - (double)error_medio;
+        var distance = Math.Round(Math.Sqrt(punto.X * punto.X + punto.Y * punto.Y), precision) - error_medio;
         var ringWidth = m_nRadio / 10f;
         // At radius 90 the ring width is 9: a distance of 40 with error 4 gives 10 - round(4) = 6;
         // distances at or below error score 10.
@@ -188,7 +188,7 @@ public sealed class AdjustableRadiusTarget : DianaBase
         {
             return 10;
         }
-        var score = 10 - (int)Math.Round(distance / (double)ringWidth, precisionp);
+        var score = 10 - (int)Math.Round(distance / ringWidth, precisionp);
         if (score <= 0)
         {
             return -1;

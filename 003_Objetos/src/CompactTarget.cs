@@ -137,8 +137,8 @@ public sealed class CompactTarget : DianaBase
             int pageHeight, pageWidth;
             Size margin;
             MedidasPagina(out pageWidth, out pageHeight, out margin);
-            areaWidth = (float)pageWidth;
-            areaHeight = (float)pageHeight;
+            areaWidth = pageWidth;
+            areaHeight = pageHeight;
             left = margin.Width + (areaWidth - 2f * m_nRadio) / 2f;
             top = margin.Height + (areaHeight - 2f * m_nRadio) / 2f;
             m_pEncuadre.Add(new Vector3D(left, top, 0d));

@@ -172,7 +172,7 @@ internal sealed class ConsoleSession : IESniperAppWeb
     /// </summary>
     public MessageData GetMessage()
     {
-        MessageData resultado = new MessageData { oo = string.Empty, op = string.Empty };
+        MessageData resultado = new MessageData { comando = string.Empty, mensaje = string.Empty };
         lock (m_oBloqueo)
         {
             using (DbConnection cn = ConexionWeb())
@@ -187,8 +187,8 @@ internal sealed class ConsoleSession : IESniperAppWeb
                     if (reader.Read())
                     {
                         id = reader["id_mensaje"];
-                        resultado.oo = reader["comando"].ToString();
-                        resultado.op = reader["mensaje"].ToString();
+                        resultado.comando = reader["comando"].ToString();
+                        resultado.mensaje = reader["mensaje"].ToString();
                     }
                 }
                 if (id != null)

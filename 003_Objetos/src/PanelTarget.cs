@@ -122,8 +122,8 @@ public sealed class PanelTarget : DianaBase
             int pageHeight, pageWidth;
             Size margin;
             MedidasPagina(out pageWidth, out pageHeight, out margin);
-            areaWidth = (float)pageWidth;
-            areaHeight = (float)pageHeight;
+            areaWidth = pageWidth;
+            areaHeight = pageHeight;
             left = margin.Width + (areaWidth - 2f * m_nRadio) / 2f;
             top = margin.Height + (areaHeight - 2f * m_nRadio) / 2f;
             // Only the horizontal offset is applied, so the frame is 2*radius+50 wide and 2*radius

@@ -140,8 +140,8 @@ public sealed class PrecisionRifleTarget : DianaBase
             int pageHeight, pageWidth;
             Size margin;
             MedidasPagina(out pageWidth, out pageHeight, out margin);
-            areaWidth = (float)pageWidth;
-            areaHeight = (float)pageHeight;
+            areaWidth = pageWidth;
+            areaHeight = pageHeight;
             // Centres a 2*radius square: with a page 600 wide, left = margin + (600 - 155.5) / 2 =
             // margin + 222.25.
             left = margin.Width + (areaWidth - 2f * m_nRadio) / 2f;

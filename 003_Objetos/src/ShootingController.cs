@@ -217,28 +217,28 @@ internal sealed class ShootingController
         {
             try
             {
-                MessageData result = new MessageData { oo = "", op = "" };
+                MessageData result = new MessageData { comando = "", mensaje = "" };
 
                 // An empty command name means nothing arrived this time round. The loop still
                 // reaches the closeRequested check below.
                 result = app.GetMessage();
-                if (result.oo != string.Empty)
+                if (result.comando != string.Empty)
                 {
-                    Console.WriteLine("Mensaje :" + result.oo + "," + result.op);
+                    Console.WriteLine("Mensaje :" + result.comando + "," + result.mensaje);
 
-                    switch (result.oo)
+                    switch (result.comando)
                     {
                         case "START":
                             // Stores only the target code. LoadSelection("Q") then loads the
                             // target, rebuilds the framing points and sends the button states.
-                            shotData.Diana = new ParClaveValor<ParClaveValor<int, Color>, string>(new ParClaveValor<int, Color>(int.Parse(result.op), Color.Black), string.Empty);
+                            shotData.Diana = new ParClaveValor<ParClaveValor<int, Color>, string>(new ParClaveValor<int, Color>(int.Parse(result.mensaje), Color.Black), string.Empty);
                             LoadSelection("Q");
                             break;
                         case "OPTIONS":
-                            HandleCommand(result.op);
+                            HandleCommand(result.mensaje);
                             break;
                         case "SIGHT":
-                            string[] str = result.op.Split(';');
+                            string[] str = result.mensaje.Split(';');
                             Point pm = new Point();
                             pm.X = int.Parse(str[0]);
                             pm.Y = int.Parse(str[1]);
@@ -251,78 +251,78 @@ internal sealed class ShootingController
                             SendShotData();
                             break;
                         case "SHOTS":
-                            shotsPerTarget = int.Parse(result.op);
+                            shotsPerTarget = int.Parse(result.mensaje);
                             break;
                         case "VM":
                             // Accepts both '.' and ',' as the decimal mark (see ParseLocalDouble).
                             // StartCapture halves this value later to get the scoring tolerance.
-                            toleranceInput = (float)ParseLocalDouble(result.op);
+                            toleranceInput = (float)ParseLocalDouble(result.mensaje);
                             break;
                         case "MXS":
-                            maxSpread = int.Parse(result.op);
+                            maxSpread = int.Parse(result.mensaje);
                             break;
                         case "RUIDO":
-                            maxDeviation = ParseLocalDouble(result.op);
+                            maxDeviation = ParseLocalDouble(result.mensaje);
                             break;
                         case "CODECLS":
                             // Only the literal "T" enables it; any other text disables it.
-                            useClassCode = result.op == "T";
+                            useClassCode = result.mensaje == "T";
                             break;
                         case "METROS":
-                            alternateTargets = result.op == "T";
+                            alternateTargets = result.mensaje == "T";
                             break;
                         case "ARMA":
-                            shotData.Arma = new ParClaveValor<int, string>(Convert.ToInt32(result.op), string.Empty);
+                            shotData.Arma = new ParClaveValor<int, string>(Convert.ToInt32(result.mensaje), string.Empty);
                             LoadSelection(string.Empty);
                             break;
                         case "DISTANCIA":
-                            shotData.Distancia = new ParClaveValor<int, string>(Convert.ToInt32(result.op), string.Empty);
+                            shotData.Distancia = new ParClaveValor<int, string>(Convert.ToInt32(result.mensaje), string.Empty);
                             LoadSelection(string.Empty);
                             break;
                         case "LUZ":
-                            shotData.Luz = new ParClaveValor<int, string>(Convert.ToInt32(result.op), string.Empty);
+                            shotData.Luz = new ParClaveValor<int, string>(Convert.ToInt32(result.mensaje), string.Empty);
                             LoadSelection(string.Empty);
                             break;
                         case "MODALIDAD":
-                            shotData.Modalidad = new ParClaveValor<int, string>(Convert.ToInt32(result.op), string.Empty);
+                            shotData.Modalidad = new ParClaveValor<int, string>(Convert.ToInt32(result.mensaje), string.Empty);
                             LoadSelection(string.Empty);
                             break;
                         case "MUNICION":
-                            shotData.Municion = new ParClaveValor<int, string>(Convert.ToInt32(result.op), string.Empty);
+                            shotData.Municion = new ParClaveValor<int, string>(Convert.ToInt32(result.mensaje), string.Empty);
                             LoadSelection(string.Empty);
                             break;
                         case "OPTICA":
-                            shotData.Optica = new ParClaveValor<int, string>(Convert.ToInt32(result.op), string.Empty);
+                            shotData.Optica = new ParClaveValor<int, string>(Convert.ToInt32(result.mensaje), string.Empty);
                             LoadSelection(string.Empty);
                             break;
                         case "POSICION":
-                            shotData.Posicion = new ParClaveValor<int, string>(Convert.ToInt32(result.op), string.Empty);
+                            shotData.Posicion = new ParClaveValor<int, string>(Convert.ToInt32(result.mensaje), string.Empty);
                             LoadSelection(string.Empty);
                             break;
                         case "PRESION":
-                            shotData.Presion = new ParClaveValor<int, string>(Convert.ToInt32(result.op), string.Empty);
+                            shotData.Presion = new ParClaveValor<int, string>(Convert.ToInt32(result.mensaje), string.Empty);
                             LoadSelection(string.Empty);
                             break;
                         case "PROPULSION":
-                            shotData.Propulsion = new ParClaveValor<int, string>(Convert.ToInt32(result.op), string.Empty);
+                            shotData.Propulsion = new ParClaveValor<int, string>(Convert.ToInt32(result.mensaje), string.Empty);
                             LoadSelection(string.Empty);
                             break;
                         case "TTIRO":
-                            shotData.TTiro = new ParClaveValor<int, string>(Convert.ToInt32(result.op), string.Empty);
+                            shotData.TTiro = new ParClaveValor<int, string>(Convert.ToInt32(result.mensaje), string.Empty);
                             // "T" makes LoadSelection read the card and push its stored values to
                             // the station as well.
                             LoadSelection("T");
                             break;
                         case "TEMP":
-                            shotData.Temperatura = new ParClaveValor<int, string>(Convert.ToInt32(result.op), string.Empty);
+                            shotData.Temperatura = new ParClaveValor<int, string>(Convert.ToInt32(result.mensaje), string.Empty);
                             LoadSelection(string.Empty);
                             break;
                         case "TIRADOR":
-                            shotData.Tirador = new ParClaveValor<int, string>(Convert.ToInt32(result.op), string.Empty);
+                            shotData.Tirador = new ParClaveValor<int, string>(Convert.ToInt32(result.mensaje), string.Empty);
                             LoadSelection(string.Empty);
                             break;
                         case "VIENTO":
-                            shotData.Viento = new ParClaveValor<int, string>(Convert.ToInt32(result.op), string.Empty);
+                            shotData.Viento = new ParClaveValor<int, string>(Convert.ToInt32(result.mensaje), string.Empty);
                             LoadSelection(string.Empty);
                             break;
                         case "GETIMG":
@@ -367,18 +367,17 @@ internal sealed class ShootingController
     /// <summary>
     /// Hace el procesamiento de las operaciones de control
     /// </summary>
-    /// <param name="b">Accion a realizar</param>
-    internal void HandleCommand(string b)
+    /// <param name="comando">Accion a realizar</param>
+    internal void HandleCommand(string comando)
     {
-        string str = b;
         // The alignment toggle is compared before the switch because its command text is not a
         // constant.
-        if (str == Labels.qc(-1902780275))
+        if (comando == Labels.qc(-1902780275))
         {
             ToggleAlignment();
             return;
         }
-        switch (str)
+        switch (comando)
         {
             case "LEER":
                 StartFraming();
@@ -1398,31 +1397,31 @@ internal sealed class ShootingController
         // Room above, right, below and left of pt in a 640 x 480 frame. Within 64 px of the top
         // edge, left and right count as zero, so the box goes below. For example, (100, 300) gives
         // 300, 540, 180 and 100, so the box goes to the right.
-        List<int> lr = new List<int>();
-        int ux;
-        int uy;
+        List<int> rooms = new List<int>();
+        int right;
+        int largest;
         int top = pt.Y;
-        lr.Add(top);
-        ux = 640 - pt.X;
+        rooms.Add(top);
+        right = 640 - pt.X;
         if (pt.Y < 64)
         {
-            ux = 0;
+            right = 0;
         }
-        lr.Add(ux);
-        int bj = 480 - pt.Y;
-        lr.Add(bj);
-        int i = pt.X;
+        rooms.Add(right);
+        int bottom = 480 - pt.Y;
+        rooms.Add(bottom);
+        int left = pt.X;
         if (pt.Y < 64)
         {
-            i = 0;
+            left = 0;
         }
-        lr.Add(i);
-        uy = lr.Max();
+        rooms.Add(left);
+        largest = rooms.Max();
         GraphicsPath p = new GraphicsPath();
         Point o;
         Rectangle box;
         // Ties are settled in the order above, right, below, left.
-        if (top == uy)
+        if (top == largest)
         {
             o = new Point(pt.X - 64, pt.Y - 158);
             p.AddLine(64 + o.X, 158 + o.Y, 74 + o.X, 128 + o.Y);
@@ -1434,7 +1433,7 @@ internal sealed class ShootingController
             p.AddLine(54 + o.X, 128 + o.Y, 64 + o.X, 158 + o.Y);
             box = new Rectangle(o, new Size(128, 128));
         }
-        else if (ux == uy)
+        else if (right == largest)
         {
             o = new Point(pt.X, pt.Y - 64);
             p.AddLine(o.X, 64 + o.Y, 30 + o.X, 54 + o.Y);
@@ -1446,7 +1445,7 @@ internal sealed class ShootingController
             p.AddLine(30 + o.X, 74 + o.Y, o.X, 64 + o.Y);
             box = new Rectangle(pt.X + 30, pt.Y - 64, 128, 128);
         }
-        else if (bj == uy)
+        else if (bottom == largest)
         {
             o = new Point(pt.X - 64, pt.Y);
             p.AddLine(64 + o.X, o.Y, 74 + o.X, 30 + o.Y);
@@ -1854,13 +1853,13 @@ internal sealed class ShootingController
 
         // True only when every framing point is set. A single unset point resets them all and
         // skips the centre calculation.
-        bool badp = true;
+        bool allPointsSet = true;
         foreach (Point p in framePoints)
         {
             if (p.X < 0)
             {
                 ResetPoints();
-                badp = false;
+                allPointsSet = false;
                 break;
             }
         }
@@ -1873,7 +1872,7 @@ internal sealed class ShootingController
 
         app.SendMessageList(lsSalida);
 
-        if (badp)
+        if (allPointsSet)
         {
             targetCenters = target.CentrosDianas(framePoints);
 

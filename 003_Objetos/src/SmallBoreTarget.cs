@@ -135,8 +135,8 @@ public sealed class SmallBoreTarget : DianaBase
             int pageHeight, pageWidth;
             Size margin;
             MedidasPagina(out pageWidth, out pageHeight, out margin);
-            areaWidth = (float)pageWidth;
-            areaHeight = (float)pageHeight;
+            areaWidth = pageWidth;
+            areaHeight = pageHeight;
             left = margin.Width + (areaWidth - 2f * m_nRadio) / 2f;
             top = margin.Height + (areaHeight - 2f * m_nRadio) / 2f;
             // The 40-unit offset widens the framing square on every side; CentrosDianas still

@@ -16,8 +16,7 @@ internal sealed class Strings
     {
         if (object.ReferenceEquals(resourceManager, null))
         {
-            ResourceManager temp = new ResourceManager(Labels.qc(-1902778332), typeof(Strings).Assembly);
-            resourceManager = temp;
+            resourceManager = new ResourceManager(Labels.qc(-1902778332), typeof(Strings).Assembly);
         }
         return resourceManager;
     }

@@ -6,12 +6,12 @@ using E_Sniper.Utiles;
 namespace E_Sniper.Interfaces
 {
     /// <summary>
-    /// Un mensaje recibido de la web: la orden (oo) y su parámetro (op)
+    /// Un mensaje recibido de la web: la orden (comando) y su parámetro (mensaje)
     /// </summary>
     public class MessageData
     {
-        public string oo;
-        public string op;
+        public string comando;
+        public string mensaje;
     }
 
     /// <summary>
