@@ -203,11 +203,11 @@ internal sealed class LinearCondition : ImpactRule
 
     internal override void Evaluate(double[] p)
     {
-        double COcultar = 0.0;
+        double suma = 0.0;
         // Weighted sum of the inputs; p must be at least as long as weights or indexing fails.
         for (int i = 0; i < weights.Length; i++)
-            COcultar += Math.Round(p[i] * weights[i], 10);
-        met = COcultar >= threshold;
+            suma += Math.Round(p[i] * weights[i], 10);
+        met = suma >= threshold;
     }
 
     internal override void Evaluate(PuntoImpacto p)

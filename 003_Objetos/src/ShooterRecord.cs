@@ -54,24 +54,14 @@ public sealed class ShooterRecord
         return Convert.ToInt32(valor);
     }
 
-    // ARMA
-    public int? lp() { return arma; }
-    // DISTANCIA
-    public int? lo() { return distancia; }
-    // LUZ
-    public int? li() { return luz; }
-    // MUNICION
-    public int? lm() { return municion; }
-    // OPTICA
-    public int? lj() { return optica; }
-    // POSICION
-    public int? sl() { return posicion; }
-    // PROPULSION
-    public int? lk() { return propulsion; }
-    // PRESION
-    public int? lq() { return presion; }
-    // TEMPERATURA
-    public int? ll() { return temperatura; }
-    // VIENTO
-    public int? ln() { return viento; }
+    public int? Arma() { return arma; }
+    public int? Distancia() { return distancia; }
+    public int? Luz() { return luz; }
+    public int? Municion() { return municion; }
+    public int? Optica() { return optica; }
+    public int? Posicion() { return posicion; }
+    public int? Propulsion() { return propulsion; }
+    public int? Presion() { return presion; }
+    public int? Temperatura() { return temperatura; }
+    public int? Viento() { return viento; }
 }

@@ -135,7 +135,7 @@ internal sealed class ShootingController
     /// </summary>
     private int referenceSize = 144;
 
-    private int tableCode;
+    private int idJornada;
 
     private Semaphore semaphore;
 
@@ -743,7 +743,7 @@ internal sealed class ShootingController
             impact = new PuntoImpacto(pm.X, pm.Y, rojoPunto, verdePunto, azulPunto);
             FillImpact(pm.X, pm.Y, impact);
 
-            bool tamg = false;
+            bool onFramingMark = false;
             // Impacts within framingRadius of a framing point are rejected, because those areas
             // are the framing marks on the card. When framingRadius is -1, no distance can pass
             // this check.
@@ -752,7 +752,7 @@ internal sealed class ShootingController
                 double dis = Math.Sqrt((fp.X - impact.Centro.X) * (fp.X - impact.Centro.X) + (fp.Y - impact.Centro.Y) * (fp.Y - impact.Centro.Y));
                 if (dis <= framingRadius)
                 {
-                    tamg = true;
+                    onFramingMark = true;
                     break;
                 }
             }
@@ -764,7 +764,7 @@ internal sealed class ShootingController
             // Rejected when too faint (mean below threshold + 5), too small (relative size 0.18 or
             // less), on a framing mark, or invalid for this target. Otherwise the rule string
             // decides.
-            if ((impact.BMedio < (threshold + 5)) || (impact.TamRel(referenceSize) <= 0.18f) || tamg || (!target.DisparoValido(pp, (int)currentTarget)))
+            if ((impact.BMedio < (threshold + 5)) || (impact.TamRel(referenceSize) <= 0.18f) || onFramingMark || (!target.DisparoValido(pp, (int)currentTarget)))
             {
                 impact.Valoracion = false;
             }
@@ -772,22 +772,22 @@ internal sealed class ShootingController
             {
                 impact.TamMedio = referenceSize;
 
-                string ss = string.Empty;
-                foreach (ImpactRule ib in rules)
+                string pattern = string.Empty;
+                foreach (ImpactRule rule in rules)
                 {
-                    ib.Evaluate(impact);
-                    if (ib.Evaluate())
+                    rule.Evaluate(impact);
+                    if (rule.Evaluate())
                     {
-                        ss += "T";
+                        pattern += "T";
                     }
                     else
                     {
-                        ss += "F";
+                        pattern += "F";
                     }
                 }
                 // Only patterns in validPatterns count. secondaryPatterns are loaded but not
                 // consulted here.
-                impact.Valoracion = validPatterns.Contains(ss);
+                impact.Valoracion = validPatterns.Contains(pattern);
             }
         }
     }
@@ -847,78 +847,78 @@ internal sealed class ShootingController
             {
                 frameSource.ReleaseEvents();
                 frameSource.Camera.Dispose();
-                SetFrameSource((CameraFrameSource)null);
+                SetFrameSource(null);
             }
         }
     }
     /// <summary>
     /// Envia los datos del disparo a la torre
     /// </summary>
-    /// <param name="b">Objeto de la base de datos</param>
-    private void ApplyCard(ShooterRecord b)
+    /// <param name="tarjeta">Objeto de la base de datos</param>
+    private void ApplyCard(ShooterRecord tarjeta)
     {
         // Only values present on the card replace the current shot data. The rest keep their
         // previous values. Nothing is sent when the card has none.
         List<ParClaveValor<string, string>> lsSalida = new List<ParClaveValor<string, string>>();
 
-        if (b.lp() != null)
+        if (tarjeta.Arma() != null)
         {
-            shotData.Arma = new ParClaveValor<int, string>(b.lp().Value, string.Empty);
+            shotData.Arma = new ParClaveValor<int, string>(tarjeta.Arma().Value, string.Empty);
             lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ie() + "|" + shotData.Arma.Clave().ToString()));
 
         }
 
-        if (b.lo() != null)
+        if (tarjeta.Distancia() != null)
         {
-            shotData.Distancia = new ParClaveValor<int, string>(b.lo().Value, string.Empty);
+            shotData.Distancia = new ParClaveValor<int, string>(tarjeta.Distancia().Value, string.Empty);
             lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ii() + "|" + shotData.Distancia.Clave().ToString()));
         }
 
-        if (b.li() != null)
+        if (tarjeta.Luz() != null)
         {
-            shotData.Luz = new ParClaveValor<int, string>(b.li().Value, string.Empty);
+            shotData.Luz = new ParClaveValor<int, string>(tarjeta.Luz().Value, string.Empty);
             lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ij() + "|" + shotData.Luz.Clave().ToString()));
         }
 
-        if (b.lm() != null)
+        if (tarjeta.Municion() != null)
         {
-            shotData.Municion = new ParClaveValor<int, string>(b.lm().Value, string.Empty);
+            shotData.Municion = new ParClaveValor<int, string>(tarjeta.Municion().Value, string.Empty);
             lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.il() + "|" + shotData.Municion.Clave().ToString()));
         }
 
-        if (b.lj() != null)
+        if (tarjeta.Optica() != null)
         {
-            shotData.Optica = new ParClaveValor<int, string>(b.lj().Value, string.Empty);
+            shotData.Optica = new ParClaveValor<int, string>(tarjeta.Optica().Value, string.Empty);
             lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.im() + "|" + shotData.Optica.Clave().ToString()));
         }
 
-        if (b.sl() != null)
+        if (tarjeta.Posicion() != null)
         {
-            shotData.Posicion = new ParClaveValor<int, string>(b.sl().Value, string.Empty);
+            shotData.Posicion = new ParClaveValor<int, string>(tarjeta.Posicion().Value, string.Empty);
             lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.io() + "|" + shotData.Posicion.Clave().ToString()));
         }
 
-        if (b.lk() != null)
+        if (tarjeta.Propulsion() != null)
         {
-            shotData.Propulsion = new ParClaveValor<int, string>(b.lk().Value, string.Empty);
+            shotData.Propulsion = new ParClaveValor<int, string>(tarjeta.Propulsion().Value, string.Empty);
             lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.iq() + "|" + shotData.Propulsion.Clave().ToString()));
         }
 
-        if (b.lq() != null)
+        if (tarjeta.Presion() != null)
         {
-            shotData.Presion = new ParClaveValor<int, string>(b.lq().Value, string.Empty);
+            shotData.Presion = new ParClaveValor<int, string>(tarjeta.Presion().Value, string.Empty);
             lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.ip() + "|" + shotData.Presion.Clave().ToString()));
         }
 
-        if (b.ll() != null)
+        if (tarjeta.Temperatura() != null)
         {
-            shotData.Temperatura = new ParClaveValor<int, string>(b.ll().Value, string.Empty);
+            shotData.Temperatura = new ParClaveValor<int, string>(tarjeta.Temperatura().Value, string.Empty);
             lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.it() + "|" + shotData.Temperatura.Clave().ToString()));
         }
 
-        if (b.ln() != null)
+        if (tarjeta.Viento() != null)
         {
-            shotData.Viento = new ParClaveValor<int, string>(b.ln().Value, string.Empty);
+            shotData.Viento = new ParClaveValor<int, string>(tarjeta.Viento().Value, string.Empty);
             lsSalida.Add(new ParClaveValor<string, string>(MessageKeys.kc(), MessageKeys.iv() + "|" + shotData.Viento.Clave().ToString()));
         }
 
@@ -1153,7 +1153,7 @@ internal sealed class ShootingController
 
                             // The target cell number, 1-based, is stored with the shot.
                             disparo.DShot((int)currentTarget); // DSHOT
-                            disparo.IdJornada(tableCode);
+                            disparo.IdJornada(idJornada);
                             disparo.Horizontal(pp.X);
                             disparo.Vertical(pp.Y);
                             disparo.Desvio((float)Math.Round(Math.Sqrt(pp.X * pp.X + pp.Y * pp.Y), 10));
@@ -1545,7 +1545,7 @@ internal sealed class ShootingController
             if (alignmentMode)
             {
                 // Alignment uses 36 patches. For example, 27 marks found gives 75%.
-                double po = Math.Round(100.0 * (double)marks.Count / 36.0, 2);
+                double po = Math.Round(100.0 * marks.Count / 36.0, 2);
 
                 Font f = new Font(Labels.qc(-1902776916), 20, GraphicsUnit.Pixel);
                 SizeF si = g.MeasureString(po.ToString() + "%", f);
@@ -1947,9 +1947,9 @@ internal sealed class ShootingController
             app.Conexion.Open();
 
         // One match record per calendar day. A new one is created when none exists for today.
-        tableCode = MatchRecord.FindId(d, m, a, app.Conexion, null);
+        idJornada = MatchRecord.FindId(d, m, a, app.Conexion, null);
 
-        if (tableCode == 0)
+        if (idJornada == 0)
         {
             MatchRecord jornada = new MatchRecord();
             jornada.Dia(d);
@@ -1962,7 +1962,7 @@ internal sealed class ShootingController
 
             jornada.Save(app.Conexion, null);
 
-            tableCode = jornada.Id();
+            idJornada = jornada.Id();
         }
 
         totalScore = 0;
@@ -2693,10 +2693,10 @@ internal sealed class ShootingController
     private void FindAlignmentImpacts()
     {
         int i = 0;
-        int g;
+        int igual;
         int c;
         PuntoImpacto pa;
-        string ss;
+        string pattern;
         int rojoEst, verdeEst, azulEst;
         int rojoCam, verdeCam, azulCam;
         int rojoDif, verdeDif, azulDif;
@@ -2717,13 +2717,13 @@ internal sealed class ShootingController
             verdeDif = (verdeEst > verdeCam) ? verdeEst - verdeCam : verdeCam - verdeEst;
             azulDif = (azulEst > azulCam) ? azulEst - azulCam : azulCam - azulEst;
 
-            g = 0;
+            igual = 0;
 
-            if (rojoDif < 40) g++;
-            if (verdeDif < 40) g++;
-            if (azulDif < 40) g++;
+            if (rojoDif < 40) igual++;
+            if (verdeDif < 40) igual++;
+            if (azulDif < 40) igual++;
 
-            if (g >= 2)
+            if (igual >= 2)
             {
                 rojoDif = 0;
                 verdeDif = 0;
@@ -2749,20 +2749,20 @@ internal sealed class ShootingController
                 if ((pa.BMedio >= (threshold + 5)) || (pa.TamRel(referenceSize) > 0.18f))
                 {
                     pa.TamMedio = referenceSize;
-                    ss = string.Empty;
-                    foreach (ImpactRule rg in this.rules)
+                    pattern = string.Empty;
+                    foreach (ImpactRule rule in this.rules)
                     {
-                        rg.Evaluate(pa);
-                        if (rg.Evaluate())
+                        rule.Evaluate(pa);
+                        if (rule.Evaluate())
                         {
-                            ss = ss + "T";
+                            pattern = pattern + "T";
                         }
                         else
                         {
-                            ss = ss + "F";
+                            pattern = pattern + "F";
                         }
                     }
-                    if (validPatterns.Contains(ss))
+                    if (validPatterns.Contains(pattern))
                     {
                         marks.Add(new ImpactMark(pa.rect, Color.Red));
                     }
