@@ -49,13 +49,11 @@ namespace E_SniperWebServer.Models
         }
         private void CargaParametro(string css,string parametro)
         {
-            ParametroModel pm;
-            parametros.Add(pm = new ParametroModel { cssid = css, nombre = parametro, id = 0, valor = "" });
+            parametros.Add(new ParametroModel { cssid = css, nombre = parametro, id = 0, valor = "" });
         }
         private void CargaParametroNA(string css, string parametro)
         {
-            ParametroModel pm;
-            parametros.Add(pm = new ParametroModel { cssid = css, nombre = parametro, id = 0, valor = "" });
+            parametros.Add(new ParametroModel { cssid = css, nombre = parametro, id = 0, valor = "" });
         }
         public List<ParametroModel> parametros { get; set; }
     }

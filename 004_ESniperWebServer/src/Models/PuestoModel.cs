@@ -76,7 +76,7 @@ namespace E_SniperWebServer.Models
                 DbDataReader reader = cmdsel.ExecuteReader();
                 if (reader.Read())
                 {
-                    admin = Convert.ToInt32(reader["admin"]) != 0 ? true : false;
+                    admin = Convert.ToInt32(reader["admin"]) != 0;
                     nombre = reader["puesto"].ToString();
                 }
                 reader.Close();
