@@ -10,10 +10,6 @@ using System.Text;
 using System.Windows.Forms;
 using E_Sniper.AddOns.Web;
 using FenlaRex.Camera.Properties;
-using HttpWebRequest = System.Net.HttpWebRequest;
-using HttpWebResponse = System.Net.HttpWebResponse;
-using NetworkCredential = System.Net.NetworkCredential;
-using WebClient = System.Net.WebClient;
 
 namespace FenlaRex.Camera 
 {

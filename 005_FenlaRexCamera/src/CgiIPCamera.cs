@@ -5,7 +5,6 @@ using System.Data.Common;
 using System.Drawing;
 using System.Linq;
 using System.Net;
-using System.Reflection.Emit;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
@@ -27,7 +26,7 @@ namespace FenlaRex.Camera
         string m_strUrl = "";
         string m_strName = "";
         string m_strPassword = "";
-        bool   m_nChangeResolution = true;
+        bool   m_bChangeResolution = true;
         Mutex  m_Mutex;
 
         public CgiIPCamera()
@@ -127,7 +126,7 @@ namespace FenlaRex.Camera
 				int resolution = m_nResolution;
 				m_nResolution = value > 320 ? 32 : 8;
 				if (resolution != m_nResolution)
-					m_nChangeResolution = true;
+					m_bChangeResolution = true;
 			}
 		}
 
@@ -139,13 +138,13 @@ namespace FenlaRex.Camera
 				int resolution = m_nResolution;
 				m_nResolution = value > 200 ? 32 : 8;
 				if (resolution != m_nResolution)
-					m_nChangeResolution = true;
+					m_bChangeResolution = true;
 			}
 		}
 
 		public int Fps {
 			get {
-				return Convert.ToInt32(1000/m_nTimerPeriod);
+				return 1000/m_nTimerPeriod;
 			}
 			set {
 				if (value < 10 || value > 15)
@@ -187,7 +186,7 @@ namespace FenlaRex.Camera
 		{
             try
             {
-                if (m_nChangeResolution == true)
+                if (m_bChangeResolution)
                 {
                     string auth = m_strName + ":" + m_strPassword;
                     UTF8Encoding encoding = new UTF8Encoding();
@@ -197,7 +196,7 @@ namespace FenlaRex.Camera
                     req1.Headers.Add("Authorization", "Basic " + Convert.ToBase64String(encoding.GetBytes(auth)));
                     WebResponse resp1 = req1.GetResponse();
                     resp1.Close();
-                    m_nChangeResolution = false;
+                    m_bChangeResolution = false;
                 }
                 m_bCapturing = true;
                 m_tCapture = new Thread(CaptureThread);
