@@ -40,10 +40,10 @@ internal sealed class ShootingController
 
         public Color Outline;
 
-        public ImpactMark(Rectangle b, Color g)
+        public ImpactMark(Rectangle bounds, Color outline)
         {
-            this.Bounds = b;
-            this.Outline = g;
+            this.Bounds = bounds;
+            this.Outline = outline;
         }
     }
 
@@ -199,9 +199,9 @@ internal sealed class ShootingController
 
     private bool closeRequested;
 
-    public ShootingController(IESniperAppWeb b)
+    public ShootingController(IESniperAppWeb aplicacion)
     {
-        app = b;
+        app = aplicacion;
         shotData = new DatosDisparoTirador();
         InitializeRules();
         InitializePatterns();
@@ -360,9 +360,9 @@ internal sealed class ShootingController
     /// with a thousands separator, such as "1,234.5", therefore has two separators and does not
     /// parse.
     /// </summary>
-    internal double ParseLocalDouble(string b)
+    internal double ParseLocalDouble(string texto)
     {
-        return Convert.ToDouble(b.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator).Replace(",", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator));
+        return Convert.ToDouble(texto.Replace(".", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator).Replace(",", NumberFormatInfo.CurrentInfo.NumberDecimalSeparator));
     }
     /// <summary>
     /// Hace el procesamiento de las operaciones de control
@@ -928,14 +928,14 @@ internal sealed class ShootingController
     /// <summary>
     /// Cambia la fuente de imagenes de la camara
     /// </summary>
-    private void SetFrameSource(CameraFrameSource b)
+    private void SetFrameSource(CameraFrameSource source)
     {
         // Assigning the same source again is a no-op.
-        if (frameSource == b)
+        if (frameSource == source)
         {
             return;
         }
-        frameSource = b;
+        frameSource = source;
     }
     /// <summary>
     /// Abre la captura de camara
@@ -1029,11 +1029,11 @@ internal sealed class ShootingController
     /// <summary>
     /// Guarda la imagen con las marcas y avisa para su visualizacion
     /// </summary>
-    private void PublishImage(Bitmap b)
+    private void PublishImage(Bitmap image)
     {
         // Draws on a clone, so the marks never reach the caller's bitmap (which may be the
         // detection reference).
-        Bitmap p = (Bitmap)b.Clone();
+        Bitmap p = (Bitmap)image.Clone();
         System.Drawing.Graphics g = System.Drawing.Graphics.FromImage(p);
 
         DrawOverlay(g);
@@ -1072,7 +1072,7 @@ internal sealed class ShootingController
 
             BitmapData t = null, o = null;
 
-            Bitmap i = null;
+            Bitmap referenceCopy = null;
             // The first frame after a start becomes the reference. No detection runs on it.
             if (referenceImage == null)
             {
@@ -1093,7 +1093,7 @@ internal sealed class ShootingController
                     // FindImpact rewrites them as differences, and they are copied back into it.
                     bufferImage = referenceImage;
                     // Copy of the old reference, used to restore it on error or on a quiet frame.
-                    i = (Bitmap)referenceImage.Clone();
+                    referenceCopy = (Bitmap)referenceImage.Clone();
                     imageSize = new Size(640, 480);
                     t = currentImage.LockBits(new Rectangle(0, 0, imageSize.Width, imageSize.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppRgb);
                     o = bufferImage.LockBits(new Rectangle(0, 0, imageSize.Width, imageSize.Height), ImageLockMode.ReadWrite, PixelFormat.Format32bppRgb);
@@ -1277,12 +1277,12 @@ internal sealed class ShootingController
                         {
                             // The reference is replaced by the new frame only when the counter
                             // wraps to 0, which is one in every 64 quiet frames (the mask keeps
-                            // 0..63). Otherwise the old reference copy i is restored, so slow
+                            // 0..63). Otherwise the old reference copy is restored, so slow
                             // changes build up against one fixed reference.
                             if (refreshCounter != 0)
                             {
                                 referenceImage.Dispose();
-                                referenceImage = i;
+                                referenceImage = referenceCopy;
                             }
                             refreshCounter++;
                             refreshCounter = refreshCounter & 0x3f;
@@ -1294,7 +1294,7 @@ internal sealed class ShootingController
                 catch
                 {
                     // On failure, any locks are released, both bitmaps are disposed, and the
-                    // reference falls back to the copy i. The next frame then compares against the
+                    // reference falls back to its copy. The next frame then compares against the
                     // last good reference.
                     try
                     {
@@ -1318,8 +1318,8 @@ internal sealed class ShootingController
                             {
                                 bufferImage.Dispose();
                             }
-                            referenceImage = i;
-                            i = null;
+                            referenceImage = referenceCopy;
+                            referenceCopy = null;
                         }
                         catch
                         {
@@ -1335,9 +1335,9 @@ internal sealed class ShootingController
                 finally
                 {
                     // The copy of the old reference is kept only when it became the reference.
-                    if (i != null && i != referenceImage)
+                    if (referenceCopy != null && referenceCopy != referenceImage)
                     {
-                        i.Dispose();
+                        referenceCopy.Dispose();
                     }
                 }
             }
@@ -1812,8 +1812,8 @@ internal sealed class ShootingController
     /// <summary>
     /// Coloca un punto en la imagen de la ultima captura
     /// </summary>
-    /// <param name="b">Punto de la imagen</param>
-    private void SetFramePoint(System.Drawing.Point b)
+    /// <param name="point">Punto de la imagen</param>
+    private void SetFramePoint(System.Drawing.Point point)
     {
         if (framing)
         {
@@ -1822,10 +1822,10 @@ internal sealed class ShootingController
                 System.Drawing.Point p = framePoints[i];
                 // A click within 50 px of a placed point moves that point. Otherwise it fills the
                 // first unset slot, and extra clicks are ignored once all slots are used.
-                if ((p.X > 0) && (Math.Abs(p.X - b.X) < 50) && (Math.Abs(p.Y - b.Y) < 50))
+                if ((p.X > 0) && (Math.Abs(p.X - point.X) < 50) && (Math.Abs(p.Y - point.Y) < 50))
                 {
-                    framePoints[i].X = b.X;
-                    framePoints[i].Y = b.Y;
+                    framePoints[i].X = point.X;
+                    framePoints[i].Y = point.Y;
                     return;
                 }
             }
@@ -1835,8 +1835,8 @@ internal sealed class ShootingController
                 System.Drawing.Point p = framePoints[i];
                 if (p.X < 0)
                 {
-                    framePoints[i].X = b.X;
-                    framePoints[i].Y = b.Y;
+                    framePoints[i].X = point.X;
+                    framePoints[i].Y = point.Y;
                     return;
                 }
             }
@@ -2269,9 +2269,9 @@ internal sealed class ShootingController
     /// <summary>
     /// Envia la diana y las tarjetas
     /// </summary>
-    private void LoadSelection(string b)
+    private void LoadSelection(string seleccion)
     {
-        if (b == "Q")
+        if (seleccion == "Q")
         {
             DianaBase dbDiana = null;
 
@@ -2340,7 +2340,7 @@ internal sealed class ShootingController
             }
             app.SendMessageList(lsSalida);
         }
-        else if (b == "T")
+        else if (seleccion == "T")
         {
             ShooterRecord dbTarjeta = null;
             try
@@ -2365,10 +2365,10 @@ internal sealed class ShootingController
     /// <summary>
     /// Cambia el tamaño de referencia de los impactos
     /// </summary>
-    /// <param name="b">Numero de pixeles del lado de referencia</param>
-    private void SetReferenceSize(int b)
+    /// <param name="side">Numero de pixeles del lado de referencia</param>
+    private void SetReferenceSize(int side)
     {
-        referenceSize = b * b;
+        referenceSize = side * side;
     }
     /// <summary>
     /// Termina el ciclo de captura
@@ -2393,16 +2393,16 @@ internal sealed class ShootingController
     /// <summary>
     /// Cambia el umbral de deteccion de impactos
     /// </summary>
-    /// <param name="b">Nuevo nivel</param>
-    private void SetThresholdLevel(int b)
+    /// <param name="level">Nuevo nivel</param>
+    private void SetThresholdLevel(int level)
     {
         // A higher level lowers the threshold. A level of 25 gives 25, and 50 gives 0.
-        threshold = 50 - b;
-        foreach (ImpactRule o_valor in rules)
+        threshold = 50 - level;
+        foreach (ImpactRule rule in rules)
         {
-            if (o_valor.GetPropertyName() == "TAMAÑO")
+            if (rule.GetPropertyName() == "TAMAÑO")
             {
-                ((ThresholdCondition)o_valor).SetThreshold(threshold + 15);
+                ((ThresholdCondition)rule).SetThreshold(threshold + 15);
                 break;
             }
         }
