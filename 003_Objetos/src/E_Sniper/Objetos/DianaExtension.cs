@@ -241,12 +241,7 @@ namespace E_Sniper.Objetos
         /// </summary>
         public void PageSize(out int mmx, out int mmy, out Size border)
         {
-            int mx, my;
-            Size _border;
-            MedidasPagina(out mx, out my, out _border);
-            mmx = mx;
-            mmy = my;
-            border = _border;
+            MedidasPagina(out mmx, out mmy, out border);
         }
         #endregion
 
@@ -280,13 +275,13 @@ namespace E_Sniper.Objetos
                 {
                     // The add-on's full type name is the key that links it to its row in Blancos.
                     // Any failure returns 0.
-                    string cristo = m_etExtension.GetType().ToString();
+                    string tipo = m_etExtension.GetType().ToString();
 
                     DbCommand cm = DianaBase.m_cContexto.CreateCommand();
                     cm.CommandText = "SELECT CodBlanco FROM Blancos WHERE ObjetoExtension=@ObjetoExtension";
                     DbParameter pr = cm.CreateParameter();
                     pr.ParameterName = "@ObjetoExtension";
-                    pr.Value = cristo;
+                    pr.Value = tipo;
                     cm.Parameters.Add(pr);
                     return Convert.ToInt32(cm.ExecuteScalar());
                 }
