@@ -22,6 +22,8 @@ namespace ESniper.Tests
         public Sitio()
         {
             Directory.CreateDirectory(Path.Combine(Camaras, "webcam1"));
+            // The site opens its database when it starts, so the database must be there first.
+            Entorno.CrearBasesDeDatos();
             ProcessStartInfo psi = new ProcessStartInfo("bash", Path.Combine(Entorno.Sitio, "run-site.sh"));
             psi.EnvironmentVariables["SITE_PORT"] = Puerto.ToString();
             psi.EnvironmentVariables["FASTCGI_PORT"] = (Puerto + 1).ToString();
