@@ -47,6 +47,8 @@ namespace ESniper.Tests
         [Fact]
         public void MySqlEntryIsShownTestedAndWritten()
         {
+            // The connection test opens the esniperweb database.
+            Entorno.CrearBasesDeDatos();
             string mysql = "<add name=\"AppDB\" providerName=\"MySql.Data.MySqlClient\" connectionString=\"server=127.0.0.1;User Id=esniper;password=esniper;database=esniperweb\" />";
             // A clear element and a comment beside the entry are passed over.
             string salida = Ventana("<clear /><!-- AppDB -->" + mysql, "dump", "TxtUsuario=", "dump", "TxtUsuario=esniper", "TxtPwd=mal", "BProbar", "TxtPwd=esniper", "BProbar");
